@@ -1,0 +1,198 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
+
+namespace Evvinor.Unidanfe.Adapter
+{
+    /// <summary>
+    /// Converts loosely typed COM values into the property types of the typed configuration.
+    /// Failures become null instead of exceptions, so one bad value never stops the rest of the
+    /// copy.
+    /// </summary>
+    internal static class AdapterHelper
+    {
+        private static bool IsEnum(Type type)
+        {
+            if (type.IsEnum)
+            {
+                return true;
+            }
+            else
+            {
+                // A Nullable wrapping an enum is treated as an enum too, so a bool?-style optional
+                // enum property goes through the integer path below.
+                return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>) && type.GetGenericArguments()[0].IsEnum;
+            }
+        }
+
+        private static bool? ToBoolean(object value)
+        {
+            // A null, empty or blank value means "not informed" and yields null instead of false.
+            if (string.IsNullOrWhiteSpace(value?.ToString()))
+            {
+                return null;
+            }
+            else
+            {
+                try
+                {
+                    var result = bool.TryParse(value.ToString(), out var x);
+                    if (!result)
+                    {
+                        return null;
+                    }
+
+                    return x;
+                }
+                catch
+                {
+                    return null;
+                }
+            }
+        }
+
+        private static int? ToInt(object value)
+        {
+            try
+            {
+                // value is never null here because ChangeType returns early on null; the catch
+                // covers a ToString that throws.
+                var result = int.TryParse(value.ToString(), out var x);
+                if (!result)
+                {
+                    return null;
+                }
+
+                return x;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        internal static object ChangeType(object value, Type conversionType)
+        {
+            try
+            {
+                if (value is null)
+                {
+                    return null;
+                }
+
+                if (conversionType == typeof(string))
+                {
+                    return value.ToString();
+                }
+                else if (conversionType == typeof(int) || conversionType == typeof(int?))
+                {
+                    return ToInt(value);
+                }
+                else if (conversionType == typeof(bool) || conversionType == typeof(bool?))
+                {
+                    return ToBoolean(value);
+                }
+                else if (IsEnum(conversionType))
+                {
+                    // Enum values arrive as numbers, for example 2 or "2", and never as member
+                    // names; a name such as "SELF" fails to parse and yields null.
+                    var intValue = ToInt(value);
+                    if (intValue is null)
+                    {
+                        return null;
+                    }
+
+                    // Cast<int> assumes the enum is backed by int. If no member equals the number,
+                    // FirstOrDefault returns 0, so an undefined code such as 99 quietly becomes
+                    // the member with value 0.
+                    var enunValues = Enum.GetValues(conversionType).Cast<int>().Where(enun => enun == intValue).FirstOrDefault();
+                    return enunValues;
+                }
+                else if (conversionType.IsGenericType && conversionType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
+                {
+                    try
+                    {
+                        var listDestino = Activator.CreateInstance(conversionType);
+                        var addMethod = listDestino.GetType().GetMethod("Add");
+
+                        // Each element is converted to the list's element type, so a list of
+                        // strings can become a list of ints; if value is not enumerable the loop
+                        // throws and the whole list becomes null.
+                        foreach (var item in value as IEnumerable)
+                        {
+                            addMethod.Invoke(listDestino, new[] { AdapterHelper.ChangeType(item, conversionType.GetGenericArguments()[0]) });
+                        }
+                        return listDestino;
+                    }
+                    catch
+                    {
+                        return null;
+                    }
+                }
+                else if (conversionType == typeof(TimeSpan) || conversionType == typeof(TimeSpan?))
+                {
+                    var result = TimeSpan.TryParse(value.ToString(), out var x);
+                    if (!result)
+                    {
+                        return null;
+                    }
+                    else
+                    {
+                        return x;
+                    }
+                }
+                else if (conversionType == typeof(DateTime) || conversionType == typeof(DateTime?))
+                {
+                    // Parsing uses the current culture, so the same date text can give different
+                    // results on machines with different regional settings.
+                    var result = DateTime.TryParse(value.ToString(), out var x);
+                    if (!result)
+                    {
+                        return null;
+                    }
+                    else
+                    {
+                        return x;
+                    }
+                }
+
+                // Reached only for types not handled above; a TypeConverter is tried first, then
+                // Convert.ChangeType.
+                var converter = TypeDescriptor.GetConverter(conversionType);
+                if (converter?.CanConvertFrom(value.GetType()) == true)
+                {
+                    try
+                    {
+                        return converter.ConvertFrom(value);
+                    }
+                    catch
+                    {
+                        return null;
+                    }
+                }
+
+                return Convert.ChangeType(value, conversionType);
+            }
+            catch
+            {
+                // If the main conversion threw, the converter is tried once more; value is
+                // non-null here because null already returned before anything could throw.
+                var converter = TypeDescriptor.GetConverter(conversionType);
+                if (converter?.CanConvertFrom(value.GetType()) == true)
+                {
+                    try
+                    {
+                        return converter.ConvertFrom(value);
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evvinor.Utility.Basic
+{
+	public sealed class ExecutionResult
+	{
+		public string ErrorMessage { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Evvinor.Utility.Request
+{
+    public class SimpleRequest
+    {
+        public string ApplicationScopeDetails { get; set; }
+    }
+}
