@@ -11,7 +11,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Frequência de backup de estação.
     /// </summary>
     [Table("BackupFrequency")]
-    public sealed class BackupFrequencyEntity : Entity {
+    public sealed class BackupFrequencyEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único.

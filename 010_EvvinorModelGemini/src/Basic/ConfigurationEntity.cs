@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Configurações de Gemini.
     /// </summary>
     [Table("Configuration")]
-    public sealed class ConfigurationEntity : Entity {
+    public sealed class ConfigurationEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único da configuração.

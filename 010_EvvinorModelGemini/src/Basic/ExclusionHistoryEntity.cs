@@ -11,7 +11,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Histórico de exclusões de pastas e versões.
     /// </summary>
     [Table("ExclusionHistory")]
-    public sealed class ExclusionHistoryEntity : Entity {
+    public sealed class ExclusionHistoryEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único.

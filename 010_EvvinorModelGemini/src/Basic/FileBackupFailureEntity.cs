@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Entidade de falha de backup de grupo de arquivos.
     /// </summary>
     [Table("FileBackupFailure")]
-    public sealed class FileBackupFailureEntity : Entity {
+    public sealed class FileBackupFailureEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único de registro de falha.

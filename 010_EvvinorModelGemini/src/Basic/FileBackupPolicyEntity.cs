@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Política de backup de arquivos.
     /// </summary>
     [Table("FileBackupPolicy")]
-    public sealed class FileBackupPolicyEntity : Entity {
+    public sealed class FileBackupPolicyEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único.

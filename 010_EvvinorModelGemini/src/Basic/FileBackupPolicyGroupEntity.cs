@@ -11,7 +11,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Entidade de relação entre políticas de backup de arquivos e grupos de arquivos.
     /// </summary>
     [Table("Relation_FileBackupPolicyGroup")]
-    public sealed class FileBackupPolicyGroupEntity : Entity {
+    public sealed class FileBackupPolicyGroupEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único do registro.

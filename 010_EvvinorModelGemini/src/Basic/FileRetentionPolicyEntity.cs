@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Política de retenção de arquivo.
     /// </summary>
     [Table("FileRetentionPolicy")]
-    public sealed class FileRetentionPolicyEntity : Entity {
+    public sealed class FileRetentionPolicyEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único.

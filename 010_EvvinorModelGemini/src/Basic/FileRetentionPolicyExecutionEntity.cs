@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Execução de políticas de retensão de arquivos.
     /// </summary>
     [Table("FileRetentionPolicyExecution")]
-    public sealed class FileRetentionPolicyExecutionEntity : Entity {
+    public sealed class FileRetentionPolicyExecutionEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único.

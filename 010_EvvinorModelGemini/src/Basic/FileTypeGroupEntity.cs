@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Grupo de tipos de arquivo.
     /// </summary>
     [Table("FileTypeGroup")]
-    public sealed class FileTypeGroupEntity : Entity {
+    public sealed class FileTypeGroupEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único.

@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Notas de acompanhamento do gerenciamento de arquivos.
     /// </summary>
     [Table("Note")]
-    public sealed class NoteEntity : Entity {
+    public sealed class NoteEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único da nota.

@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Relação entre estação e frequência de backup.
     /// </summary>
     [Table("WorkstationBackupFrequency")]
-    public sealed class WorkstationBackupFrequencyEntity : Entity {
+    public sealed class WorkstationBackupFrequencyEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único do registro.

@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Entidade de solicitação de limpeza de estação de trabalho.
     /// </summary>
     [Table("WorkstationCleanupRequest")]
-    public sealed class WorkstationCleanupRequestEntity : Entity {
+    public sealed class WorkstationCleanupRequestEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único.

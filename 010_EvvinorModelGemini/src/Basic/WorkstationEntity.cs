@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Entidade de estação de trabalho.
     /// </summary>
     [Table("Workstation")]
-    public sealed class WorkstationEntity : Entity {
+    public sealed class WorkstationEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único da estação de trabalho.

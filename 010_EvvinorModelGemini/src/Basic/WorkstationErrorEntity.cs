@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Erros da estação de trabalho.
     /// </summary>
     [Table("WorkstationError")]
-    public sealed class WorkstationErrorEntity : Entity {
+    public sealed class WorkstationErrorEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único do registro.

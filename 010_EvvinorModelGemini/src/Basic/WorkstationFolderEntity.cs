@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Entidade de pasta de estação.
     /// </summary>
     [Table("WorkstationFolder")]
-    public sealed class WorkstationFolderEntity : Entity {
+    public sealed class WorkstationFolderEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único da pasta.

@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Entidade de arquivos de pasta de estação.
     /// </summary>
     [Table("WorkstationFolderFile")]
-    public sealed class WorkstationFolderFileEntity : Entity {
+    public sealed class WorkstationFolderFileEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único do arquivo.

@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Entidade de versão de arquivo de pasta de estação na AWS.
     /// </summary>
     [Table("WorkstationFolderFileVersion")]
-    public sealed class WorkstationFolderFileVersionEntity : Entity {
+    public sealed class WorkstationFolderFileVersionEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único da versão do arquivo.

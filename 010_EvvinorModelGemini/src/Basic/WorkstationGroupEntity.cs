@@ -10,7 +10,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Entidade de grupo de estação de trabalho.
     /// </summary>
     [Table("WorkstationGroup")]
-    public sealed class WorkstationGroupEntity : Entity {
+    public sealed class WorkstationGroupEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único do grupo.

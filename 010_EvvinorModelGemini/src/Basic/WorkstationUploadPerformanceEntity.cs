@@ -9,7 +9,7 @@ namespace Evvinor.Model.Gemini.Basic {
     /// Entidade de performance de upload (MB/s) de uma workstation específica.
     /// </summary>
     [Table("WorkstationUploadPerformance")]
-    public sealed class WorkstationUploadPerformanceEntity : Entity {
+    public sealed class WorkstationUploadPerformanceEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Id único do registro.

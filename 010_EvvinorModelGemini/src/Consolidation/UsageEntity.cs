@@ -11,7 +11,7 @@ namespace Evvinor.Model.Gemini.Consolidation {
     /// Registro de uso do Gemini por dia.
     /// </summary>
     [Table("Usage")]
-    public sealed class UsageEntity : Entity {
+    public sealed class UsageEntity : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único do registro.

@@ -9,7 +9,7 @@ namespace Evvinor.Model.Gemini.Extension {
     /// Configuração de extensão de pasta.
     /// </summary>
     [Table("Extension_WorkstationFolder")]
-    public sealed class WorkstationFolderExtension : Entity {
+    public sealed class WorkstationFolderExtension : Entity.Basic.Entity {
 
         /// <summary>
         /// Identificador único da pasta.

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using System;
 using System.Web.Security;
 using Evvinor.Globalization;
+using Evvinor.Exceptions;
 
 namespace Evvinor.Utility.Web.Security.Basic
 {

@@ -9,6 +9,7 @@ using Evvinor.Utility.Security.Utility;
 using Newtonsoft.Json;
 using System.Configuration;
 using Evvinor.Globalization;
+using Evvinor.Exceptions;
 
 namespace Evvinor.Utility.Web.Security.Basic
 {

@@ -1,0 +1,9 @@
+namespace Evvinor.Model.Filter.Contract
+{
+	/// <summary>
+	/// Interface de marcação para filtros de consulta.
+	/// </summary>
+	public interface IFilter
+	{
+	}
+}
