@@ -1846,7 +1846,7 @@ namespace Evvinor.Gemini
 
 			// A failed renewal shuts the application down instead of leaving it running without a
 			// valid login.
-			if(loginResult != LoginResult.Success)
+			if(loginResult != LoginFromTokenResult.Success)
 			{
 				PrepareToShutDown();
 

@@ -14,5 +14,10 @@ namespace Evvinor.Model.Enum
         /// Nega o acesso.
         /// </summary>
         Deny = 2,
+
+        /// <summary>
+        /// Sem acesso (o mesmo que <see cref="Deny"/>).
+        /// </summary>
+        NotHaveAccess = Deny,
     }
 }

@@ -4,7 +4,6 @@ using Evvinor.Gemini.Utility.Model;
 using Evvinor.Model.Gemini.TransferObject;
 using Evvinor.Utility.Security.Utility;
 using Evvinor.Utility.Web.Basic.Api;
-using Evvinor.Extensions;
 namespace Evvinor.Gemini.Utility.Basic
 {
     public static class LoginTokenHelper
@@ -30,7 +29,7 @@ namespace Evvinor.Gemini.Utility.Basic
             catch { }
         }
 
-        public static async Task<LoginFromTokenResult> Login(ApiClient apiClient, WorkstationIdentification identification, bool silence)
+        public static async Task<LoginFromTokenResult> Login(ApiClient apiClient, WorkstationIdentification identification, bool showError = false)
         {
             // The token held in memory comes before the stored file.
             var token = CurrentToken ?? Get();
@@ -41,7 +40,7 @@ namespace Evvinor.Gemini.Utility.Basic
             }
             
 
-            var loginResult = await apiClient.Post<byte[], TokenAuthenticationResponse>("Api/Auth/LoginFromToken", token, null, silence, false);
+            var loginResult = await apiClient.Post<byte[], TokenAuthenticationResponse>("Api/Auth/LoginFromToken", token, null, showError, false);
             if (loginResult != null && loginResult.Success)
             {
                 var authenticationTokenResult = loginResult.Value;

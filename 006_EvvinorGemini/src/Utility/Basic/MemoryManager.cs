@@ -15,7 +15,10 @@ namespace Evvinor.Gemini.Utility.Basic
             // A forced full blocking collection can pause every thread; it runs on every scheduled
             // resume and dispose.
             GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);
-            GC.WaitForFullGCComplete(1000);
+            // Mono has no full-GC notification and throws here; the forced collection above is
+            // already complete when it returns.
+            try { GC.WaitForFullGCComplete(1000); }
+            catch (NotImplementedException) { }
         }
     }
 }

@@ -22,22 +22,13 @@ namespace Evvinor.Gemini.Utility.Basic
         /// </summary>
         private Timer _timer;
 
-        /// <summary>
-        /// Período de tempo
-        /// </summary>
-        private TimeSpan? _period;
-
-        /// <summary>
-        /// Tempo inicial
-        /// </summary>
-        private TimeSpan _dueTime;
-
         #endregion Fields
 
         #region Constructors
 
         /// <summary>
         /// Inicializa uma nova instância da classe <see cref="TimedExecutor" />
+        /// No period means the timer never fires until Change is called.
         /// </summary>
         /// <param name="action">A ação</param>
         public TimedExecutor(Action action) : this(action, TimeSpan.MaxValue) { }
@@ -57,14 +48,18 @@ namespace Evvinor.Gemini.Utility.Basic
         /// <param name="period">O período de tempo</param>
         public TimedExecutor(Action action, TimeSpan dueTime, TimeSpan period)
         {
-            _action = action;
-            _dueTime = dueTime;
-            // Any TimeSpan is within MinValue and MaxValue, so _period is always set. With the
-            // single-argument constructor, MaxValue exceeds the Timer limit of about 49.7 days.
-            _period = (period <= TimeSpan.MaxValue && period >= TimeSpan.MinValue) ? period : default(TimeSpan?);
+            _action = action ?? throw new ArgumentNullException(nameof(action));
 
-            _timer = new Timer(Callback);
-            Resume();
+            // MaxValue maps to int.MaxValue milliseconds, which is about 24.8 days, used here as
+            // "do not run".
+            if (dueTime == TimeSpan.MaxValue)
+            {
+                _timer = new Timer(Callback, null, int.MaxValue, int.MaxValue);
+            }
+            else
+            {
+                _timer = new Timer(Callback, null, dueTime, period);
+            }
         }
 
         #endregion Constructors
@@ -74,18 +69,59 @@ namespace Evvinor.Gemini.Utility.Basic
         /// <summary>
         /// Para o temporizador
         /// </summary>
-        private void Stop() => _timer?.Change(int.MaxValue, int.MaxValue);
+        public void Stop()
+        {
+            Change(int.MaxValue);
+        }
 
         /// <summary>
-        /// Retoma o temporizador
+        /// Altera o período do temporizador (em milissegundos), usado também como tempo inicial
         /// </summary>
-        private void Resume() => _timer.Change(_dueTime, _period ?? TimeSpan.Zero);
+        /// <param name="period">O período de tempo</param>
+        public void Change(int period)
+        {
+            Change(period, period);
+        }
+
+        /// <summary>
+        /// Altera o tempo inicial e o período do temporizador (em milissegundos)
+        /// </summary>
+        /// <param name="dueTime">O tempo inicial</param>
+        /// <param name="period">O período de tempo</param>
+        public void Change(int dueTime, int period)
+        {
+            _timer?.Change(dueTime, period);
+        }
+
+        /// <summary>
+        /// Altera o período do temporizador, usado também como tempo inicial
+        /// </summary>
+        /// <param name="period">O período de tempo</param>
+        public void Change(TimeSpan period)
+        {
+            Change(period, period);
+        }
+
+        /// <summary>
+        /// Altera o tempo inicial e o período do temporizador
+        /// </summary>
+        /// <param name="dueTime">O tempo inicial</param>
+        /// <param name="period">O período de tempo</param>
+        public void Change(TimeSpan dueTime, TimeSpan period)
+        {
+            _timer?.Change(dueTime, period);
+        }
 
         /// <summary>
         /// Delegado para chamada do temporizador
+        /// After every run memory is released, whatever the action did.
         /// </summary>
         /// <param name="state">O estado</param>
-        protected virtual void Callback(object state) => _action?.Invoke();
+        protected virtual void Callback(object state)
+        {
+            _action?.Invoke();
+            MemoryManager.ReleaseMemory();
+        }
 
         #endregion Methods
 
@@ -96,12 +132,14 @@ namespace Evvinor.Gemini.Utility.Basic
         /// </summary>
         public virtual void Dispose()
         {
-            Stop();
-
+            // The timer is stopped before it is disposed, and the action is cleared, so a late
+            // callback does nothing.
+            Change(int.MaxValue);
             _timer?.Dispose();
             _timer = null;
 
             _action = null;
+            MemoryManager.ReleaseMemory();
         }
 
         #endregion IDisposable Members

@@ -72,21 +72,23 @@ namespace Evvinor.Gemini.Utility.Config
         /// <param name="showSilentMessage">Ação a ser realizada caso a solicitação pedir para exibir a mensagem oculta/silencioso</param>
         /// <param name="processUnauthorizedRequest">Ação a ser realizada caso obter um erro não autorizado 401</param>
         /// <returns>Instância criada de acordo com os controles de exibição de carregamento e mensagem em modal/caixa de diálogo da estação</returns>
-        internal static ApiClient GetApiClient(Action<string,string> showSilentMessage, Func<Task<bool>> processUnauthorizedRequest)
+        internal static ApiClient GetApiClient(Action<string,string> showSilentMessage = null, Func<Task<bool>> processUnauthorizedRequest = null)
         {
+            // Requests also finish on worker and timer threads, so the window and its dialogs are
+            // reached through the window's dispatcher, and so is the 401 callback.
             return new ApiClient(
             // Show Progress dialog
             async (bool silent) =>
             {
                 // Only one progress dialog at a time, and none while the window is hidden; silent
                 // requests never show one.
-                if (_progress == null && !silent && _window.Visibility != Visibility.Hidden)
+                if (_progress == null && !silent && _window.Dispatcher.Invoke(() => _window.Visibility) != Visibility.Hidden)
                 {
                     try
                     {
                         // ShowProgressAsync fails if another dialog is already open; the exception
                         // is swallowed so a request never fails because of the dialog.
-                        _progress = await _window.ShowProgressAsync(TranslationManager.Generic.Get(nameof(Translate.Generic.Wait)), TranslationManager.Message.Get(nameof(Translate.Message.WindowConfig_Message001)));
+                        _progress = await _window.Dispatcher.Invoke(() => _window.ShowProgressAsync(TranslationManager.Generic.Get(nameof(Translate.Generic.Wait)), TranslationManager.Message.Get(nameof(Translate.Message.WindowConfig_Message001))));
                         _progress.SetIndeterminate();
                     }
                     catch (Exception) { }
@@ -99,7 +101,7 @@ namespace Evvinor.Gemini.Utility.Config
             {
                 // The same conditions as opening apply, so a silent request never closes a dialog
                 // opened by a non-silent one.
-                if (_progress != null && !silent && _window.Visibility != Visibility.Hidden)
+                if (_progress != null && !silent && _window.Dispatcher.Invoke(() => _window.Visibility) != Visibility.Hidden)
                 {
                     try { await _progress?.CloseAsync(); }
                     catch (Exception) { }
@@ -119,7 +121,7 @@ namespace Evvinor.Gemini.Utility.Config
                     {
                         showSilentMessage?.Invoke(message, details);
                     }
-                    else if (_messageCancelationToken == null && _window.Visibility != Visibility.Hidden)
+                    else if (_messageCancelationToken == null && _window.Dispatcher.Invoke(() => _window.Visibility) != Visibility.Hidden)
                     {
                         _messageCancelationToken = new CancellationTokenSource();
 
@@ -129,13 +131,13 @@ namespace Evvinor.Gemini.Utility.Config
                         {
                             try
                             {
-                                await _window.ShowMessageAsync(
+                                await _window.Dispatcher.Invoke(() => _window.ShowMessageAsync(
                                    TranslationManager.Generic.Get(nameof(Translate.Generic.Error)),
                                    message,
                                    settings: new MetroDialogSettings
                                    {
                                        CancellationToken = _messageCancelationToken.Token
-                                   });
+                                   }));
                             }
                             finally { _messageCancelationToken = null; }
                         }
@@ -165,7 +167,7 @@ namespace Evvinor.Gemini.Utility.Config
                 return true;
             },
             // Executar quaisquer ações quando receber um erro não autorizado 401
-            processUnauthorizedRequest);
+            processUnauthorizedRequest == null ? null : () => _window.Dispatcher.Invoke(processUnauthorizedRequest));
         }
 
         #endregion Methods

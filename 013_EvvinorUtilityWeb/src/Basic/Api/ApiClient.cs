@@ -298,10 +298,11 @@ namespace Evvinor.Utility.Web.Basic.Api
         /// <param name="silent">Determina que seja silenciosa.</param>
         /// <param name="processError">Determina que seja processado o erro.</param>
         /// <param name="waitErrorDialog">Determina se deve aguardar até que a caixa de diálogo que exibe a mensagem de erro seja fechada.</param>
+        /// <param name="postOnBackground">Determina que seja enviada em segundo plano, de forma silenciosa.</param>
         /// <returns>Retorna verdadeiro caso a operação tenha sido realizada com sucesso.</returns>
-        public async Task<bool> Post<TValue>(string requestUri, TValue value, Action errorAction = null, bool silent = false, bool processError = true, bool waitErrorDialog = false)
+        public async Task<bool> Post<TValue>(string requestUri, TValue value, Action errorAction = null, bool silent = false, bool processError = true, bool waitErrorDialog = false, bool postOnBackground = false)
         {
-            return await Invoke((_client, _requestUri, _value) => _client.PostAsJsonAsync(_requestUri, _value), requestUri, value, errorAction, silent, processError, waitErrorDialog);
+            return await Invoke((_client, _requestUri, _value) => _client.PostAsJsonAsync(_requestUri, _value), requestUri, value, errorAction, silent || postOnBackground, processError, waitErrorDialog);
         }
 
         /// <summary>
@@ -315,10 +316,11 @@ namespace Evvinor.Utility.Web.Basic.Api
         /// <param name="silent">Determina que seja silenciosa.</param>
         /// <param name="processError">Determina que seja processado o erro.</param>
         /// <param name="waitErrorDialog">Determina se deve aguardar até que a caixa de diálogo que exibe a mensagem de erro seja fechada.</param>
+        /// <param name="postOnBackground">Determina que seja enviada em segundo plano, de forma silenciosa.</param>
         /// <returns>Resultado da operação sendo que <see cref="ApiRequestResponse{TValue}.Success"/> é verdadeiro caso a operação tenha sido realizada com sucesso.</returns>
-        public async Task<ApiRequestResponse<TResult>> Post<TValue, TResult>(string requestUri, TValue value, Action errorAction = null, bool silent = false, bool processError = true, bool waitErrorDialog = false)
+        public async Task<ApiRequestResponse<TResult>> Post<TValue, TResult>(string requestUri, TValue value, Action errorAction = null, bool silent = false, bool processError = true, bool waitErrorDialog = false, bool postOnBackground = false)
         {
-            return await Invoke<TValue, TResult>((_client, _requestUri, _value) => _client.PostAsJsonAsync(_requestUri, _value), requestUri, value, errorAction, silent, processError, waitErrorDialog);
+            return await Invoke<TValue, TResult>((_client, _requestUri, _value) => _client.PostAsJsonAsync(_requestUri, _value), requestUri, value, errorAction, silent || postOnBackground, processError, waitErrorDialog);
         }
 
         /// <summary>
