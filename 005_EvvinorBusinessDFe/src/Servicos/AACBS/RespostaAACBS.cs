@@ -35,7 +35,7 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
         /// Credits file: "ni" is kept from the body and may have 8 or 14 digits, but its first 8
         /// must still match the request's Cnpj.
         /// </summary>
-        internal static RetBaixarArquivoRetorno ArquivoCreditos(JsonElement json, HttpStatusCode status, BaixarArquivoRetorno envio)
+        internal static RetBaixarArquivoRetorno ArquivoCreditos(JsonElement json, HttpStatusCode status, Xml.AACBS.BaixarArquivoRetorno envio)
         {
             Objeto objeto = CabecalhoArquivo(json, status, envio, true);
             RetArquivoCreditos arquivo = new RetArquivoCreditos
@@ -53,7 +53,7 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
         /// Payments file: "ni" in the body must be exactly 8 digits, and the request's Cnpj is
         /// stored in its place.
         /// </summary>
-        internal static RetBaixarArquivoRetorno ArquivoPagamentos(JsonElement json, HttpStatusCode status, BaixarArquivoRetorno envio)
+        internal static RetBaixarArquivoRetorno ArquivoPagamentos(JsonElement json, HttpStatusCode status, Xml.AACBS.BaixarArquivoRetorno envio)
         {
             Objeto objeto = CabecalhoArquivo(json, status, envio, false);
             RetArquivoPagamentos arquivo = new RetArquivoPagamentos
@@ -70,7 +70,7 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
         /// <summary>
         /// Collections file: same header rules as the payments file.
         /// </summary>
-        internal static RetBaixarArquivoRetorno ArquivoRecolhimentos(JsonElement json, HttpStatusCode status, BaixarArquivoRetorno envio)
+        internal static RetBaixarArquivoRetorno ArquivoRecolhimentos(JsonElement json, HttpStatusCode status, Xml.AACBS.BaixarArquivoRetorno envio)
         {
             Objeto objeto = CabecalhoArquivo(json, status, envio, false);
             RetArquivoRecolhimentos arquivo = new RetArquivoRecolhimentos
@@ -89,7 +89,7 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
         /// 200 is rejected at "$" before the body is read, so a non-object body never gets a field
         /// path. niCompleto lets "ni" also have 14 digits.
         /// </summary>
-        private static Objeto CabecalhoArquivo(JsonElement json, HttpStatusCode status, BaixarArquivoRetorno envio, bool niCompleto = false)
+        private static Objeto CabecalhoArquivo(JsonElement json, HttpStatusCode status, Xml.AACBS.BaixarArquivoRetorno envio, bool niCompleto = false)
         {
             if (status != HttpStatusCode.OK)
             {
@@ -577,7 +577,7 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
             return new RetConsultarLinkDownload { CodigoErro = objeto.Texto("codigoErro"), MensagemErro = objeto.Texto("mensagemErro") };
         }
 
-        internal static RetBaixarArquivoRetorno Arquivo(JsonElement json, HttpStatusCode status, BaixarArquivoRetorno envio)
+        internal static RetBaixarArquivoRetorno Arquivo(JsonElement json, HttpStatusCode status, Xml.AACBS.BaixarArquivoRetorno envio)
         {
             // Credits, payments and collections have their own readers; Debitos falls through to
             // the code below, and any other value is rejected at "$".

@@ -166,16 +166,16 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
             return parametros;
         }
 
-        private void ValidarDocumento(System.Xml.XmlDocument documento)
+        private void ValidarDocumento(System.Xml.XmlDocument documento, bool oauth = false)
         {
-            // A separate configuration keyed by Operacao is used so that validating a request or a
-            // reply leaves Configuracoes untouched.
+            // A separate configuration keyed by Operacao (by Autenticar for a token reply) is used
+            // so that validating a request or a reply leaves Configuracoes untouched.
             var configuracao = new Configuracao
             {
                 TipoDFe = TipoDFe.AACBS,
                 CodigoUF = 91,
                 TipoAmbiente = Configuracoes.TipoAmbiente,
-                Servico = Operacao,
+                Servico = oauth ? Servico.AACBSAutenticar : Operacao,
                 SchemaVersao = "1.00"
             };
             if (!new ValidarEstruturaXML().ValidarServico(documento, configuracao).Validado)
@@ -223,7 +223,7 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
             try
             {
                 var documento = retorno.GerarXML();
-                ValidarDocumento(documento);
+                ValidarDocumento(documento, oauth);
                 return documento;
             }
             catch (System.Exception)

@@ -11,7 +11,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// string fields, and only the strings go into the XML. Each read parses the text again and
     /// each write replaces it.
     /// </summary>
-    [XmlType(TypeName = "CreditoArquivoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "CreditoArquivoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class CreditoArquivo
     {
         /// <summary>
@@ -65,7 +65,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// null. Apurado is not nullable, so it is always written, as zero's formatted text when never
     /// set.
     /// </summary>
-    [XmlType(TypeName = "CbsCreditoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "CbsCreditoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class CbsCredito
     {
         [XmlIgnore]
@@ -92,7 +92,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// All five amounts are optional and are left out when null. Utilizacao is also left out when
     /// it is null.
     /// </summary>
-    [XmlType(TypeName = "ApropriacaoCreditoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "ApropriacaoCreditoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class ApropriacaoCredito
     {
         [XmlIgnore]
@@ -142,7 +142,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// <summary>
     /// All three amounts are optional. NaoUtilizado is a nested element, not an amount.
     /// </summary>
-    [XmlType(TypeName = "UtilizacaoCreditoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "UtilizacaoCreditoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class UtilizacaoCredito
     {
         [XmlIgnore]
@@ -176,7 +176,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// <summary>
     /// SaldoCredor is required and always written. PedidoRessarcimento is left out when null.
     /// </summary>
-    [XmlType(TypeName = "NaoUtilizadoCreditoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "NaoUtilizadoCreditoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class NaoUtilizadoCredito
     {
         [XmlIgnore]
@@ -201,7 +201,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// Debitos starts as an empty list. A new instance therefore writes an empty debitos wrapper
     /// instead of leaving the element out.
     /// </summary>
-    [XmlType(TypeName = "ApuracaoDebitosTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "ApuracaoDebitosTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class ApuracaoDebitos
     {
         [XmlElement("pa", Order = 0)]
@@ -219,7 +219,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// Same header elements, in the same order, as CreditoArquivo. Only the type behind cbs
     /// differs, so changes to one header usually belong in both.
     /// </summary>
-    [XmlType(TypeName = "DebitoArquivoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "DebitoArquivoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class DebitoArquivo
     {
         [XmlElement("origem", Order = 0)]
@@ -260,7 +260,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// Excedente, Inexigivel, Suspenso, PgtoAntecipado and Extinto are optional and left out when
     /// null. Apurado and SaldoDevedor are required and always written.
     /// </summary>
-    [XmlType(TypeName = "CbsDebitoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "CbsDebitoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class CbsDebito
     {
         [XmlIgnore]
@@ -321,7 +321,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
         }
     }
 
-    [XmlType(TypeName = "ApuracaoPagamentosTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "ApuracaoPagamentosTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class ApuracaoPagamentos
     {
         /// <summary>
@@ -335,7 +335,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
         public List<PagamentoArquivo> Pagamentos { get; set; } = new List<PagamentoArquivo>();
     }
 
-    [XmlType(TypeName = "PagamentoArquivoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "PagamentoArquivoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class PagamentoArquivo
     {
         [XmlElement("numeroDARF", Order = 0)]
@@ -355,7 +355,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
         public List<ComposicaoPagamentoArquivo> Composicao { get; set; } = new List<ComposicaoPagamentoArquivo>();
     }
 
-    [XmlType(TypeName = "ComposicaoPagamentoArquivoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "ComposicaoPagamentoArquivoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class ComposicaoPagamentoArquivo
     {
         [XmlElement("sequencial", Order = 0)]
@@ -421,7 +421,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// Same layout as ApuracaoPagamentos, including the "pagamentos" element name, but the items
     /// are RecolhimentoArquivo.
     /// </summary>
-    [XmlType(TypeName = "ApuracaoRecolhimentosTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "ApuracaoRecolhimentosTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class ApuracaoRecolhimentos
     {
         [XmlElement("dataArrecadacao", Order = 0)]
@@ -435,7 +435,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// Has no niAdquirente or niContribuinte, so composicao is the third element here. Order 2 must
     /// stay in step with that.
     /// </summary>
-    [XmlType(TypeName = "RecolhimentoArquivoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "RecolhimentoArquivoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class RecolhimentoArquivo
     {
         [XmlElement("numeroDARF", Order = 0)]
@@ -451,7 +451,7 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// Carries niFornecedor where the payment composition carries niContribuinte. It has no parsed
     /// view of vencimento.
     /// </summary>
-    [XmlType(TypeName = "ComposicaoRecolhimentoArquivoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
+    [XmlType(TypeName = "ComposicaoRecolhimentoArquivoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
     public class ComposicaoRecolhimentoArquivo
     {
         [XmlElement("sequencial", Order = 0)]
@@ -502,15 +502,15 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// Adds no members, so the request body holds only what AACBSBase serializes, under the
     /// autenticar root.
     /// </summary>
-    [XmlType(TypeName = "AutenticarTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
-    [XmlRoot("autenticar", Namespace = "http://www.dfe-schemas.example/dfe/aacbs", IsNullable = false)]
+    [XmlType(TypeName = "AutenticarTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
+    [XmlRoot("autenticar", Namespace = "http://www.evvinor.com.br/dfe/aacbs", IsNullable = false)]
     [Serializable]
     public class Autenticar : AACBSBase
     {
     }
 
-    [XmlType(TypeName = "BaixarArquivoRetornoTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
-    [XmlRoot("baixarArquivoRetorno", Namespace = "http://www.dfe-schemas.example/dfe/aacbs", IsNullable = false)]
+    [XmlType(TypeName = "BaixarArquivoRetornoTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
+    [XmlRoot("baixarArquivoRetorno", Namespace = "http://www.evvinor.com.br/dfe/aacbs", IsNullable = false)]
     [Serializable]
     public class BaixarArquivoRetorno : AACBSBase
     {
@@ -559,8 +559,8 @@ namespace Evvinor.Business.DFe.Xml.AACBS
     /// ConsultarCreditos, ConsultarDebitos and ConsultarPagamentos have the same members and differ
     /// only in their root and type names.
     /// </summary>
-    [XmlType(TypeName = "ConsultarCreditosTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
-    [XmlRoot("consultarCreditos", Namespace = "http://www.dfe-schemas.example/dfe/aacbs", IsNullable = false)]
+    [XmlType(TypeName = "ConsultarCreditosTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
+    [XmlRoot("consultarCreditos", Namespace = "http://www.evvinor.com.br/dfe/aacbs", IsNullable = false)]
     [Serializable]
     public class ConsultarCreditos : AACBSBase
     {
@@ -571,8 +571,8 @@ namespace Evvinor.Business.DFe.Xml.AACBS
         public string UrlRetorno { get; set; }
     }
 
-    [XmlType(TypeName = "ConsultarDebitosTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
-    [XmlRoot("consultarDebitos", Namespace = "http://www.dfe-schemas.example/dfe/aacbs", IsNullable = false)]
+    [XmlType(TypeName = "ConsultarDebitosTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
+    [XmlRoot("consultarDebitos", Namespace = "http://www.evvinor.com.br/dfe/aacbs", IsNullable = false)]
     [Serializable]
     public class ConsultarDebitos : AACBSBase
     {
@@ -583,8 +583,8 @@ namespace Evvinor.Business.DFe.Xml.AACBS
         public string UrlRetorno { get; set; }
     }
 
-    [XmlType(TypeName = "ConsultarLinkDownloadTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
-    [XmlRoot("consultarLinkDownload", Namespace = "http://www.dfe-schemas.example/dfe/aacbs", IsNullable = false)]
+    [XmlType(TypeName = "ConsultarLinkDownloadTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
+    [XmlRoot("consultarLinkDownload", Namespace = "http://www.evvinor.com.br/dfe/aacbs", IsNullable = false)]
     [Serializable]
     public class ConsultarLinkDownload : AACBSBase
     {
@@ -595,8 +595,8 @@ namespace Evvinor.Business.DFe.Xml.AACBS
         public string TiqueteSolicitacao { get; set; }
     }
 
-    [XmlType(TypeName = "ConsultarPagamentosTipo", Namespace = "http://www.dfe-schemas.example/dfe/aacbs")]
-    [XmlRoot("consultarPagamentos", Namespace = "http://www.dfe-schemas.example/dfe/aacbs", IsNullable = false)]
+    [XmlType(TypeName = "ConsultarPagamentosTipo", Namespace = "http://www.evvinor.com.br/dfe/aacbs")]
+    [XmlRoot("consultarPagamentos", Namespace = "http://www.evvinor.com.br/dfe/aacbs", IsNullable = false)]
     [Serializable]
     public class ConsultarPagamentos : AACBSBase
     {
