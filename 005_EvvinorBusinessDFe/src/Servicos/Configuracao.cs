@@ -115,7 +115,7 @@ namespace Evvinor.Business.DFe.Servicos
         /// Buscar a configuração também na pasta base do aplicativo. Esta parte só tem a
         /// configuração embutida no assembly.
         /// </summary>
-        public bool BuscarConfiguracaoPastaBase { get; set; } = true;
+        public bool BuscarConfiguracaoPastaBase { get; set; }
 
         /// <summary>
         /// Client ID para autenticação (OAuth).
