@@ -445,8 +445,9 @@ namespace Evvinor.Unidanfe.Console
             try
             {
                 // The replacement gets the same folder through the --monitor argument, the form
-                // that Run is expected to be reached with.
-                ProcessStartInfo startInfo = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
+                // that Run is expected to be reached with. It is this console's own exe (not the
+                // process's main module, which under Mono is the mono binary).
+                ProcessStartInfo startInfo = new ProcessStartInfo(typeof(ConsoleMonitorService).Assembly.Location,
                     "--monitor \"" + folder + "\"")
                 {
                     CreateNoWindow = true,

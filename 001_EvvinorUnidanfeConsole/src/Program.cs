@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using Evvinor.Unidanfe.Configurations;
 using Evvinor.Unidanfe.Enumerations;
+using Evvinor.Utility.Basic;
 
 namespace Evvinor.Unidanfe.Console
 {
@@ -41,6 +42,10 @@ namespace Evvinor.Unidanfe.Console
                     throw new ArgumentException("Informe o caminho do arquivo JSON de configuração e a ação a ser executada.");
                 }
 
+                // From here on the settings file counts as temporary and is removed in the finally
+                // block, even when the action is unknown or reading or the action fails.
+                configFileInfo = new FileInfo(args[0]);
+
                 // Parsing ignores case, so "dfe" and "DFE" select the same action; an unknown name
                 // stops the run before any file is read.
                 if (!Enum.TryParse(args[1], true, out AcoesDLL acao))
@@ -49,10 +54,6 @@ namespace Evvinor.Unidanfe.Console
                 }
 
                 var isDFe = acao == AcoesDLL.DFE;
-
-                // From here on the settings file counts as temporary and is removed in the finally
-                // block, even when reading or the action fails.
-                configFileInfo = new FileInfo(args[0]);
 
                 if (!configFileInfo.Exists)
                 {
@@ -92,8 +93,9 @@ namespace Evvinor.Unidanfe.Console
                 }
 
                 // The exception's hash code serves as the exit code, so any failure returns a
-                // value that is usually nonzero and changes from run to run.
-                return ex.GetHashCode();
+                // value that changes from run to run; the low bit is set so that it stays nonzero
+                // where the system keeps only the low 8 bits of the exit code (Linux).
+                return ex.GetHashCode() | 1;
             }
             finally
             {

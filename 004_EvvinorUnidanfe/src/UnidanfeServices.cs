@@ -11,6 +11,7 @@ using Evvinor.Unidanfe.Enumerations;
 using Evvinor.Unidanfe.Exceptions;
 using Evvinor.Unidanfe.Shared.Model.Information;
 using Evvinor.Unidanfe.Utility;
+using Evvinor.Utility.Basic;
 
 namespace Evvinor.Unidanfe
 {
@@ -794,7 +795,7 @@ namespace Evvinor.Unidanfe
                             // Throws only when the exit code is nonzero and nothing follows the
                             // seven-character "OUTPUT:" label, i.e. the process failed without
                             // output.
-                            if (processExitCode != 0 && strRetorno.Length > 8 && string.IsNullOrWhiteSpace(strRetorno.Substring(7)))
+                            if (processExitCode != 0 && strRetorno.Length >= 8 && string.IsNullOrWhiteSpace(strRetorno.Substring(7)))
                             {
                                 throw new UnidanfeException(strRetorno + Environment.NewLine + "ErrorCode:" + processExitCode);
                             }
@@ -1012,7 +1013,9 @@ namespace Evvinor.Unidanfe
         /// </summary>
         public static List<ContaEmail> GetEmailAccounts()
         {
-            Execute(new UnidanfeConfiguration() { AcaoDLL = AcoesDLL.InfoContasEmail }, AcoesDLL.InfoContasEmail, out var result);
+            // O console só escreve o bloco <UnidanfeResult> com o log ligado, e a saída só é lida
+            // quando se aguarda o processo.
+            Execute(new UnidanfeConfiguration() { AcaoDLL = AcoesDLL.InfoContasEmail, WaitProcess = true, GravaLogProcesso = true }, AcoesDLL.InfoContasEmail, out var result);
             // A missing result is converted from an empty string, so the conversion defines what
             // is returned when there are no accounts.
             var info = (Info)(result?.ToString()) ?? (Info)"";

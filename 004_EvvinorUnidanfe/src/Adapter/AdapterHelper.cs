@@ -107,8 +107,11 @@ namespace Evvinor.Unidanfe.Adapter
                     // Cast<int> assumes the enum is backed by int. If no member equals the number,
                     // FirstOrDefault returns 0, so an undefined code such as 99 quietly becomes
                     // the member with value 0.
-                    var enunValues = Enum.GetValues(conversionType).Cast<int>().Where(enun => enun == intValue).FirstOrDefault();
-                    return enunValues;
+                    // A Nullable<enum> is read through its enum type, and the number is returned as
+                    // that enum so it can be set on either kind of property.
+                    var enumType = Nullable.GetUnderlyingType(conversionType) ?? conversionType;
+                    var enunValues = Enum.GetValues(enumType).Cast<int>().Where(enun => enun == intValue).FirstOrDefault();
+                    return Enum.ToObject(enumType, enunValues);
                 }
                 else if (conversionType.IsGenericType && conversionType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
                 {

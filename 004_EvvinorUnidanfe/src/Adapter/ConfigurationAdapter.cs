@@ -8,15 +8,19 @@ namespace Evvinor.Unidanfe.Adapter
         public static UnidanfeConfiguration Adapt(UnidanfeConfiguration_Interop source)
         {
             var target = new UnidanfeConfiguration();
-            // Only writable target properties are filled; each one must have a source property of
-            // the same name, otherwise the dictionary lookup throws KeyNotFoundException.
+            // Only writable target properties are filled; those without a source property of the
+            // same name keep their defaults.
             var properties = target.GetType().GetProperties().Where(w => w.CanWrite);
             var sourceType = source.GetType();
             var sourceProperties = sourceType.GetProperties().ToDictionary(p => p.Name);
 
             foreach (var pi in properties)
             {
-                var sourceProperty = sourceProperties[pi.Name];
+                if (!sourceProperties.TryGetValue(pi.Name, out var sourceProperty))
+                {
+                    continue;
+                }
+
                 var value = sourceProperty.GetValue(source);
                 // Values are converted to the target type, so a failed conversion leaves null
                 // instead of the target's default.
