@@ -135,11 +135,18 @@ namespace Evvinor.Tests.Unidanfe
                 .Select(int.Parse).ToArray();
         }
 
+        /// <summary>
+        /// Varre duas vezes: um processo recém-criado ainda pode mostrar a linha de comando do pai.
+        /// </summary>
         internal static void EncerrarMonitores(string pasta)
         {
-            foreach (var id in Monitores(pasta))
+            for (var vez = 0; vez < 2; vez++)
             {
-                Encerrar(id);
+                foreach (var id in Monitores(pasta))
+                {
+                    Encerrar(id);
+                }
+                System.Threading.Thread.Sleep(300);
             }
         }
 
