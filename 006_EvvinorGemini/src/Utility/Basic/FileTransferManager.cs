@@ -65,6 +65,21 @@ namespace Evvinor.Gemini.Utility.Basic
         }
 
         /// <summary>
+        /// Bucket do caminho do servidor ("bucket/pasta"): a parte antes da primeira barra
+        /// </summary>
+        /// <param name="serverPath">Caminho do Bucket e Pasta</param>
+        /// <returns>Nome do bucket</returns>
+        private static string GetBucketName(string serverPath) => serverPath.Split('/')[0];
+
+        /// <summary>
+        /// Chave do arquivo no bucket: a pasta do caminho do servidor na frente da chave, "pasta/chave"
+        /// </summary>
+        /// <param name="serverPath">Caminho do Bucket e Pasta</param>
+        /// <param name="key">Chave do arquivo dentro da pasta</param>
+        /// <returns>Chave do arquivo no bucket</returns>
+        private static string GetObjectKey(string serverPath, string key) => $"{serverPath.Substring(GetBucketName(serverPath).Length + 1)}/{key}";
+
+        /// <summary>
         /// Remove a transferência da lista
         /// </summary>
         /// <param name="transferType">Tipo da transferência</param>
@@ -208,10 +223,11 @@ namespace Evvinor.Gemini.Utility.Basic
                 using (var s3Client = new AmazonS3Client(_workstationConfig.AwsConfig.Credentials, _workstationConfig.AwsConfig.Region))
                 {
                     // A fresh FileInfo opens the stream, so the caller's instance is left for the
-                    // change checks. Every part request shares this one stream, and FilePosition
-                    // chooses where each part begins.
+                    // change checks. Every part request shares this one stream, which starts at the
+                    // resume position; each part reads on from where the previous one stopped.
                     using (var stream = new FileInfo(fileInfo.FullName).OpenRead())
                     {
+                        stream.Position = filePosition;
                         var partNumber = uploadedParts + 1;
                         // Resumes at the position the server reports and continues until the whole
                         // length is sent. The last part may be shorter than _partSize.
@@ -226,8 +242,8 @@ namespace Evvinor.Gemini.Utility.Basic
 
                             var uploadRequest = new UploadPartRequest
                             {
-                                BucketName = serverPath,
-                                Key = uploadDetails.Key,
+                                BucketName = GetBucketName(serverPath),
+                                Key = GetObjectKey(serverPath, uploadDetails.Key),
                                 UploadId = uploadDetails.AwsUploadID,
                                 InputStream = stream,
                                 PartSize = _partSize,
@@ -508,8 +524,8 @@ namespace Evvinor.Gemini.Utility.Basic
                     {
                         var request = new GetObjectMetadataRequest
                         {
-                            BucketName = serverPath,
-                            Key = fileName
+                            BucketName = GetBucketName(serverPath),
+                            Key = GetObjectKey(serverPath, fileName)
                         };
 
                         var metadata = client.GetObjectMetadata(request);
@@ -523,8 +539,8 @@ namespace Evvinor.Gemini.Utility.Basic
 
                         var downloadRequest = new TransferUtilityDownloadRequest
                         {
-                            BucketName = serverPath,
-                            Key = fileName,
+                            BucketName = request.BucketName,
+                            Key = request.Key,
                             FilePath = localFilePath
                         };
                         downloadRequest.WriteObjectProgressEvent += Request_WriteObjectProgressEvent;
