@@ -11,11 +11,11 @@ namespace Evvinor.WatchDog.Utility
     public static class ProcessUtility
     {
         /// <summary>
-        /// Inicia o arquivo com os argumentos informados e, se pedido, aguarda o seu término.
+        /// Inicia o arquivo, com a sua própria pasta como pasta de trabalho, com os argumentos informados e, se pedido, aguarda o seu término.
         /// </summary>
         public static Process Start(string fileName, string arguments = null, bool waitForExit = false)
         {
-            var process = Process.Start(new ProcessStartInfo(fileName, arguments ?? "") { UseShellExecute = true });
+            var process = Process.Start(new ProcessStartInfo(fileName, arguments ?? "") { UseShellExecute = true, WorkingDirectory = Path.GetDirectoryName(fileName) });
             if (waitForExit)
                 process?.WaitForExit();
             return process;

@@ -41,6 +41,8 @@ namespace Evvinor.Tests.WatchDog
         {
             Start(false, ("app1", App("a", exits: true)));
             Assert.True(WaitFor(() => Pids("a").Length >= 2));
+            // Started in its own folder, whatever the service's working folder is.
+            Assert.Equal(dir, File.ReadAllLines(Path.Combine(dir, "a.pwd"))[0]);
         }
 
         [Fact]
@@ -117,12 +119,12 @@ namespace Evvinor.Tests.WatchDog
         }
 
         /// <summary>
-        /// Um aplicativo: anota o pid em &lt;name&gt;.pids e termina logo ou fica rodando.
+        /// Um aplicativo: anota o pid em &lt;name&gt;.pids e a pasta de trabalho em &lt;name&gt;.pwd, e termina logo ou fica rodando.
         /// </summary>
         private string App(string name, bool exits)
         {
             var path = Path.Combine(dir, name + ".sh");
-            Script(path, $"echo $$ >> '{dir}/{name}.pids'" + (exits ? "" : "; exec sleep 60"));
+            Script(path, $"echo $$ >> '{dir}/{name}.pids'; pwd >> '{dir}/{name}.pwd'" + (exits ? "" : "; exec sleep 60"));
             return path;
         }
 
