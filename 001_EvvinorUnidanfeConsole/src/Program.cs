@@ -42,10 +42,6 @@ namespace Evvinor.Unidanfe.Console
                     throw new ArgumentException("Informe o caminho do arquivo JSON de configuração e a ação a ser executada.");
                 }
 
-                // From here on the settings file counts as temporary and is removed in the finally
-                // block, even when the action is unknown or reading or the action fails.
-                configFileInfo = new FileInfo(args[0]);
-
                 // Parsing ignores case, so "dfe" and "DFE" select the same action; an unknown name
                 // stops the run before any file is read.
                 if (!Enum.TryParse(args[1], true, out AcoesDLL acao))
@@ -54,6 +50,10 @@ namespace Evvinor.Unidanfe.Console
                 }
 
                 var isDFe = acao == AcoesDLL.DFE;
+
+                // From here on the settings file counts as temporary and is removed in the finally
+                // block, even when reading or the action fails.
+                configFileInfo = new FileInfo(args[0]);
 
                 if (!configFileInfo.Exists)
                 {

@@ -129,8 +129,10 @@ namespace Evvinor.Tests.Unidanfe
             var pasta = NovaPasta();
             var json = EscreverJson(pasta, new UnidanfeConfiguration { PastaConfiguracao = pasta });
 
+            // A mistyped action stops before the file counts as temporary, so it stays for a corrected run.
             Assert.NotEqual(0, RodarConsole(json, "IMPRIMIR").codigo);
-            Assert.False(File.Exists(json));
+            Assert.True(File.Exists(json));
+            File.Delete(json);
             Assert.NotEqual(0, RodarConsole(json, "DFE").codigo);
         }
     }
