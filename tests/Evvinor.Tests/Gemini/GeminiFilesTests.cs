@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Evvinor.Gemini.Utility.Basic;
@@ -102,13 +101,8 @@ namespace Evvinor.Tests.Gemini
         /// </summary>
         private FileTransferManager StartServer(List<string> requests, List<byte[]> parts, byte[] objectContent)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var address = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add(address);
-            listener.Start();
+            var listener = Libs.ApiClientTests.StartListener(out var port);
+            var address = $"http://127.0.0.1:{port}/";
             _servers.Add(listener);
             Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", address.TrimEnd('/'));
             ApiConfig.Configure(new Uri(address));

@@ -18,7 +18,7 @@ namespace Evvinor.Tests.Libs
             public string Name { get; set; }
         }
 
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly HttpListener _listener;
         private readonly List<string> _requests = new List<string>();
         private readonly List<string> _messages = new List<string>();
         private int _before, _after, _unauthorized;
@@ -26,12 +26,7 @@ namespace Evvinor.Tests.Libs
 
         public ApiClientTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            _listener.Start();
+            _listener = StartListener(out var port);
             Task.Run(Serve);
             ApiConfig.Configure(new Uri($"http://127.0.0.1:{port}/"));
             _client = new ApiClient(
@@ -39,6 +34,21 @@ namespace Evvinor.Tests.Libs
                 silent => { _after++; return Task.FromResult(true); },
                 (message, details, silent, wait) => { lock (_messages) { _messages.Add(message + " | " + details); } return Task.FromResult(true); },
                 () => { _unauthorized++; return Task.FromResult(true); });
+        }
+
+        /// <summary>
+        /// Um HttpListener já iniciado em 127.0.0.1, numa porta livre.
+        /// </summary>
+        internal static HttpListener StartListener(out int port)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            return listener;
         }
 
         /// <summary>

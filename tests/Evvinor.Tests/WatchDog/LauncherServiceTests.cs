@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
@@ -149,13 +148,7 @@ namespace Evvinor.Tests.WatchDog
         private string Serve(string version)
         {
             var name = "wd-" + Guid.NewGuid().ToString("N");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            server = new HttpListener();
-            server.Prefixes.Add($"http://127.0.0.1:{port}/");
-            server.Start();
+            server = Libs.ApiClientTests.StartListener(out var port);
             var json = "{\"Name\":\"" + name + "\",\"Version\":\"" + version + "\",\"UpdateUrl\":\"" + $"http://127.0.0.1:{port}/Setup.exe?v={version}" + "\",\"Silent\":true}";
             new Thread(() =>
             {
