@@ -340,10 +340,12 @@ namespace Evvinor.Gemini
 					folders = _dicFoldersByPath.Values.Where(ent => ent.WorkstationFolderID_Mother == motherID);
 
 					// With allowBlank false, opening a folder that has no children shows a warning
-					// and keeps the current view; note the breadcrumb has already been pushed by
-					// ViewFolderChildren.
+					// and keeps the current view; the folder ViewFolderChildren pushed onto the
+					// breadcrumb is popped again.
 					if(!folders.Any() && !allowBlank)
 					{
+						_workstationBreadCrumb.Pop();
+
 						await this.ShowMessageAsync(
 							TranslationManager.Generic.Get("Warning"),
 							TranslationManager.Message.Get("ManagerWindow_Message022"));
@@ -368,9 +370,13 @@ namespace Evvinor.Gemini
 		{
 			var checkVersionResult = await VersionHelper.Check(_apiClient, showError: true);
 
+			// Desatualizado, o aplicativo termina (fechar só o esconderia na bandeja) e o watchdog
+			// faz a atualização.
 			if(checkVersionResult == CheckVersionResult.Outdated)
 			{
-				Close();
+				PrepareToShutDown();
+
+				Application.Current.Shutdown();
 			}
 		}
 
@@ -1471,17 +1477,16 @@ namespace Evvinor.Gemini
 			}
 			else if(value is WorkstationFolderEditResult result)
 			{
-				// The edited folder is taken from the grid's current selection, so the selection
-				// must not change while the edit request is pending.
-				var originalFolder = this.GetSelectedFolderEntity();
+				// A pasta editada é a do ID devolvido, qualquer que seja a seleção atual da grade.
+				var originalFolder = _dicFoldersByPath.Values.FirstOrDefault(folder => folder.ID == result.Entity.ID);
 
 				originalFolder.Description = result.Entity.Description;
 				originalFolder.Enabled = result.Entity.Enabled;
 				originalFolder.Timestamp = result.Entity.Timestamp;
 
-				// Enabling or disabling a folder is copied to every folder whose path starts with
-				// it; the match is by plain prefix and is case-sensitive.
-				foreach(var folder in _dicFoldersByPath.Select(sel => sel.Value).Where(folder => folder.Path.StartsWith(originalFolder.Path)))
+				// Enabling or disabling a folder is copied to every folder inside it (ignoring case,
+				// a sibling that only shares the prefix is not inside).
+				foreach(var folder in _dicFoldersByPath.Select(sel => sel.Value).Where(folder => IsInsideFolder(originalFolder.Path, folder.Path)))
 				{
 					folder.Enabled = originalFolder.Enabled;
 				}
@@ -1919,11 +1924,10 @@ namespace Evvinor.Gemini
 			{
 				_fileTransferManager.ConfigureFilesAndExtensions(_transientDetails.FilesAndExtensionsPermission);
 
-				if(_transientDetails.Frequencies.IsNullOrEmpty())
+				if(!_transientDetails.Frequencies.IsNullOrEmpty())
 				{
-					// Synchronizers are rebuilt only when the list is empty, which resets them to
-					// the one-minute default; a non-empty list leaves the current schedule in
-					// place.
+					// As frequências vindas do servidor substituem os agendamentos; sem frequências
+					// os agendamentos atuais ficam.
 					InitializeFolderSynchronizers(_transientDetails.Frequencies);
 				}
 			}

@@ -84,7 +84,8 @@ namespace Evvinor.Gemini
             var controller = progressDialogController;
             controller.SetIndeterminate();
 
-            for (int i = 0; i < secondsToWait; i++)
+            // A última volta só confere o cancelamento feito no último segundo.
+            for (int i = 0; i <= secondsToWait; i++)
             {
                 if (controller.IsCanceled)
                 {
@@ -96,9 +97,12 @@ namespace Evvinor.Gemini
                     return false;
                 }
 
-                // The message is refreshed after each delay with secondsToWait - i, which is
-                // evaluated after the delay; with 10 seconds it shows 10, 9, ... 1.
-                await Task.Delay(TimeSpan.FromSeconds(1)).ContinueWith((task) => controller.SetMessage(string.Format(message, (secondsToWait - i))));
+                // The message is refreshed after each delay with secondsToWait - i - 1, which is
+                // evaluated after the delay; with 10 seconds it shows 10, then 9, ... 0.
+                if (i < secondsToWait)
+                {
+                    await Task.Delay(TimeSpan.FromSeconds(1)).ContinueWith((task) => controller.SetMessage(string.Format(message, (secondsToWait - i - 1))));
+                }
             }
 
             await controller.CloseAsync();

@@ -47,6 +47,16 @@ namespace Evvinor.Tests.Gemini
         }
 
         [Fact]
+        public void IsSecurityFile_SoAceitaOArquivoDaPropriaEstacao()
+        {
+            // Another workstation's marker with an identifier of the same length is an ordinary file.
+            var folder = new WorkstationFolderEntity { Path = _root, PublicIdentifier = "abc" };
+
+            Assert.True(WorkstationSecurity.IsSecurityFile(folder, Path.GetFileName(WorkstationSecurity.GetFilePath(folder))));
+            Assert.False(WorkstationSecurity.IsSecurityFile(folder, "_xyz_Gemini.txt"));
+        }
+
+        [Fact]
         public void FileHelper_SalvaLeEExclui()
         {
             var path = Path.Combine(_root, "AuthToken", "token.txt");

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Evvinor.Gemini.Utility.Basic;
+using Evvinor.Utility.Basic;
 using Xunit;
 
 namespace Evvinor.Tests.Gemini
@@ -37,6 +38,15 @@ namespace Evvinor.Tests.Gemini
                 Thread.Sleep(400);
                 Assert.Equal(stopped, Volatile.Read(ref runs));
             }
+        }
+
+        [Fact]
+        public void ScheduledExecutor_DisposeDuranteAAcao_NaoLancaAoRetomar()
+        {
+            ScheduledExecutor executor = null;
+            executor = new ScheduledExecutor(() => executor.Dispose(), Scheduler.Monthly(1, 0, 0));
+
+            executor.Execute();
         }
     }
 }

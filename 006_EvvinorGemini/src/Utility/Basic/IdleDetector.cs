@@ -25,10 +25,10 @@ namespace Evvinor.Gemini.Utility.Basic
 
         private void Tick()
         {
-            // _isIdle is never set in this class, so Idle goes on firing on every tick for as long
-            // as the user stays inactive.
+            // Idle dispara uma vez por inatividade; ClearIdle o libera para a próxima.
             if (!_isIdle && DateTime.Now - _lastActitivty > _interval)
             {
+                _isIdle = true;
                 Idle?.Invoke(this, new EventArgs());
             }
         }

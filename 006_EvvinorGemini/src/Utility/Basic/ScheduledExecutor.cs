@@ -64,7 +64,7 @@ namespace Evvinor.Gemini.Utility.Basic
             // The same value is used as due time and period; Execute stops and re-arms the timer
             // each run, so the period only matters if an action outlives it.
             var time = _scheduler.Due();
-            _timer.Change(time, time);
+            _timer?.Change(time, time);
 
             MemoryManager.ReleaseMemory();
         }

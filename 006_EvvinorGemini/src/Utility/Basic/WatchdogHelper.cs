@@ -1,3 +1,5 @@
+using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Security.Principal;
@@ -26,9 +28,9 @@ namespace Evvinor.Gemini.Utility.Basic
         /// <returns></returns>
         private static string GetFileName()
         {
-            // The executable is looked up in the current working directory, not the application
-            // folder, so a changed working directory makes the watchdog look absent.
-            var path = Directory.GetCurrentDirectory();
+            // O executável fica na pasta do aplicativo, qualquer que seja a pasta de trabalho
+            // (atalho ou início no logon).
+            var path = AppDomain.CurrentDomain.BaseDirectory;
             return Path.Combine(path, _serviceName + ".exe");
         }
 
@@ -62,12 +64,18 @@ namespace Evvinor.Gemini.Utility.Basic
         /// <param name="arguments">Argumentos</param>
         public static void Run(string arguments = null)
         {
-            // Every running instance is killed first, so Run always restarts rather than adding a
-            // second copy.
+            // Every running instance the user may end is killed first, so Run restarts rather than
+            // adding a second copy.
             var processes = Process.GetProcessesByName(_serviceName);
             foreach(var process in processes)
             {
-                process.Kill();
+                // Um watchdog elevado (acesso negado) ou que já saiu não impede o reinício.
+                try
+                {
+                    process.Kill();
+                }
+                catch(Win32Exception) { }
+                catch(InvalidOperationException) { }
             }
 
             var fileName = GetFileName();

@@ -1,3 +1,4 @@
+using System;
 using Evvinor.Model.Gemini.Basic;
 using Delimon.Win32.IO;
 
@@ -42,17 +43,15 @@ namespace Evvinor.Gemini.Utility.Basic
         /// <returns></returns>
         public static bool IsSecurityFile(WorkstationFolderEntity folder, string fileName)
         {
-            // Length is checked first so that a file for another workstation, with an identifier
-            // of a different length, is cheaply rejected; the identifier text itself is not
-            // compared.
+            // O tamanho rejeita de saída o arquivo de outra estação com identificador de outro
+            // tamanho; o nome inteiro, com o identificador, é comparado em seguida.
             var expectedLength = _prefixAndSuffixLength + folder.PublicIdentifier.Length;
             if(fileName.Length != expectedLength)
             {
                 return false;
             }
 
-            return fileName.StartsWith(_fileNamePrefix) &&
-                   fileName.EndsWith(_fileNameSuffix);
+            return fileName.Equals(_fileNamePrefix + folder.PublicIdentifier + _fileNameSuffix, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
