@@ -370,8 +370,8 @@ namespace Evvinor.Gemini
 		{
 			var checkVersionResult = await VersionHelper.Check(_apiClient, showError: true);
 
-			// Desatualizado, o aplicativo termina (fechar só o esconderia na bandeja) e o watchdog
-			// faz a atualização.
+			// An outdated client shuts down (closing would only hide it in the tray), so the watchdog
+			// can update it.
 			if(checkVersionResult == CheckVersionResult.Outdated)
 			{
 				PrepareToShutDown();
@@ -1477,7 +1477,7 @@ namespace Evvinor.Gemini
 			}
 			else if(value is WorkstationFolderEditResult result)
 			{
-				// A pasta editada é a do ID devolvido, qualquer que seja a seleção atual da grade.
+				// The edited folder is the one with the returned ID, whatever the grid's selection is now.
 				var originalFolder = _dicFoldersByPath.Values.FirstOrDefault(folder => folder.ID == result.Entity.ID);
 
 				originalFolder.Description = result.Entity.Description;
@@ -1926,8 +1926,8 @@ namespace Evvinor.Gemini
 
 				if(!_transientDetails.Frequencies.IsNullOrEmpty())
 				{
-					// As frequências vindas do servidor substituem os agendamentos; sem frequências
-					// os agendamentos atuais ficam.
+					// Frequencies from the server replace the schedules; with none, the current
+					// schedules stay.
 					InitializeFolderSynchronizers(_transientDetails.Frequencies);
 				}
 			}

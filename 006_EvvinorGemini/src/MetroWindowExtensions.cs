@@ -84,7 +84,7 @@ namespace Evvinor.Gemini
             var controller = progressDialogController;
             controller.SetIndeterminate();
 
-            // A última volta só confere o cancelamento feito no último segundo.
+            // The last pass only checks for a cancel made during the final second.
             for (int i = 0; i <= secondsToWait; i++)
             {
                 if (controller.IsCanceled)

@@ -25,7 +25,7 @@ namespace Evvinor.Gemini.Utility.Basic
 
         private void Tick()
         {
-            // Idle dispara uma vez por inatividade; ClearIdle o libera para a próxima.
+            // Idle fires once per period of inactivity; ClearIdle arms it again.
             if (!_isIdle && DateTime.Now - _lastActitivty > _interval)
             {
                 _isIdle = true;

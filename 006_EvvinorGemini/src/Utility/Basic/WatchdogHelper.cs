@@ -28,8 +28,8 @@ namespace Evvinor.Gemini.Utility.Basic
         /// <returns></returns>
         private static string GetFileName()
         {
-            // O executável fica na pasta do aplicativo, qualquer que seja a pasta de trabalho
-            // (atalho ou início no logon).
+            // The executable is looked up in the application folder, whatever the working
+            // directory (a shortcut or a logon start).
             var path = AppDomain.CurrentDomain.BaseDirectory;
             return Path.Combine(path, _serviceName + ".exe");
         }
@@ -69,7 +69,7 @@ namespace Evvinor.Gemini.Utility.Basic
             var processes = Process.GetProcessesByName(_serviceName);
             foreach(var process in processes)
             {
-                // Um watchdog elevado (acesso negado) ou que já saiu não impede o reinício.
+                // An elevated watchdog (access denied) or one that has already exited does not stop the restart.
                 try
                 {
                     process.Kill();

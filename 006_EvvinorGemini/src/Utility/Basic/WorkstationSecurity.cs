@@ -1,4 +1,3 @@
-using System;
 using Evvinor.Model.Gemini.Basic;
 using Delimon.Win32.IO;
 
@@ -43,15 +42,16 @@ namespace Evvinor.Gemini.Utility.Basic
         /// <returns></returns>
         public static bool IsSecurityFile(WorkstationFolderEntity folder, string fileName)
         {
-            // O tamanho rejeita de saída o arquivo de outra estação com identificador de outro
-            // tamanho; o nome inteiro, com o identificador, é comparado em seguida.
+            // Length is checked first so that a file for another workstation, with an identifier
+            // of a different length, is cheaply rejected; then the whole name, identifier
+            // included, is compared.
             var expectedLength = _prefixAndSuffixLength + folder.PublicIdentifier.Length;
             if(fileName.Length != expectedLength)
             {
                 return false;
             }
 
-            return fileName.Equals(_fileNamePrefix + folder.PublicIdentifier + _fileNameSuffix, StringComparison.OrdinalIgnoreCase);
+            return fileName == _fileNamePrefix + folder.PublicIdentifier + _fileNameSuffix;
         }
     }
 }
