@@ -43,16 +43,15 @@ namespace Evvinor.Gemini.Utility.Basic
         public static bool IsSecurityFile(WorkstationFolderEntity folder, string fileName)
         {
             // Length is checked first so that a file for another workstation, with an identifier
-            // of a different length, is cheaply rejected; the identifier text itself is not
-            // compared.
+            // of a different length, is cheaply rejected; then the whole name, identifier
+            // included, is compared.
             var expectedLength = _prefixAndSuffixLength + folder.PublicIdentifier.Length;
             if(fileName.Length != expectedLength)
             {
                 return false;
             }
 
-            return fileName.StartsWith(_fileNamePrefix) &&
-                   fileName.EndsWith(_fileNameSuffix);
+            return fileName == _fileNamePrefix + folder.PublicIdentifier + _fileNameSuffix;
         }
     }
 }
