@@ -24,7 +24,7 @@ namespace Evvinor.Business.DFe.Servicos.BPe
             if (!Configuracoes.Definida)
             {
                 Configuracoes.TipoDFe = TipoDFe.BPe;
-                Configuracoes.Servico = Servico.CIOTGerarIdOperacaoTransporte;
+                Configuracoes.Servico = Servico.BPeStatusServico;
                 Configuracoes.TipoAmbiente = consStatServ.TpAmb;
                 Configuracoes.SchemaVersao = consStatServ.Versao;
                 base.DefinirConfiguracao();
