@@ -148,7 +148,7 @@ namespace Evvinor.WatchDogUpdater
             }
 
             DeleteTempFile();
-            Exit(e.Error);
+            Exit(e.Error ?? (e.Cancelled ? new OperationCanceledException() : null));
         }
 
         private void DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -251,6 +251,7 @@ namespace Evvinor.WatchDogUpdater
                 {
                     Log.Write($"Update process error: {ex.Message}\r\n{ex}\r\nArguments \"{ArgsAsString()}\".");
                     SaveUpdateInfo(false);
+                    Exit(ex);
                 }
             });
         }
