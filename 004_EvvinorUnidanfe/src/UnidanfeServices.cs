@@ -171,7 +171,20 @@ namespace Evvinor.Unidanfe
             {
                 using (var mutex = Mutex.OpenExisting(GetConsoleMonitorMutexName(pastaTemp)))
                 {
-                    if (mutex.WaitOne(0))
+                    bool acquired;
+                    try
+                    {
+                        acquired = mutex.WaitOne(0);
+                    }
+                    catch (AbandonedMutexException)
+                    {
+                        // An abandoned mutex means its owner died, so the monitor is treated as
+                        // not running; the wait still made this thread its owner, so it is
+                        // released below like a free one.
+                        acquired = true;
+                    }
+
+                    if (acquired)
                     {
                         // Released at once because the probe only tests ownership and must not
                         // keep the monitor from acquiring it.
@@ -184,12 +197,6 @@ namespace Evvinor.Unidanfe
             }
             catch (WaitHandleCannotBeOpenedException)
             {
-                return false;
-            }
-            catch (AbandonedMutexException)
-            {
-                // An abandoned mutex means its owner died, so the monitor is treated as not
-                // running.
                 return false;
             }
             catch (UnauthorizedAccessException)
@@ -565,8 +572,11 @@ namespace Evvinor.Unidanfe
             var nextMonitorCheckUtc = DateTime.MinValue;
             while (true)
             {
-                // The error file is checked before the queued file so a failure is reported even
-                // if the JSON is still present.
+                // The queued file is looked up before the error file: the monitor writes the .err
+                // before deleting the JSON, so a JSON already gone is never taken for success while
+                // its .err appears in between. The error file is still acted on first, so a
+                // failure is reported even if the JSON is still present.
+                var pending = DfeQueueFiles.Exists(fileName);
                 if (DfeQueueFiles.Exists(errorFileName))
                 {
                     var message = DfeQueueFiles.ReadAllText(errorFileName);
@@ -574,7 +584,7 @@ namespace Evvinor.Unidanfe
                     throw new UnidanfeException(message);
                 }
 
-                if (DfeQueueFiles.Exists(fileName))
+                if (pending)
                 {
                     if (DateTime.UtcNow - startedUtc > TimeSpan.FromHours(2))
                     {
@@ -792,10 +802,9 @@ namespace Evvinor.Unidanfe
                             ret = ExtractUnidanfeResult(strRetorno);
 
                             var processExitCode = process.ExitCode;
-                            // Throws only when the exit code is nonzero and nothing follows the
-                            // seven-character "OUTPUT:" label, i.e. the process failed without
-                            // output.
-                            if (processExitCode != 0 && strRetorno.Length >= 8 && string.IsNullOrWhiteSpace(strRetorno.Substring(7)))
+                            // A nonzero exit code is a failure whether or not the process wrote
+                            // anything; the captured output goes into the message.
+                            if (processExitCode != 0)
                             {
                                 throw new UnidanfeException(strRetorno + Environment.NewLine + "ErrorCode:" + processExitCode);
                             }
@@ -861,8 +870,9 @@ namespace Evvinor.Unidanfe
                         sw.Write(configuration.Arquivo);
                         configuration.Arquivo = sTemp;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        throw new UnidanfeException("Não foi possível gravar o XML informado na pasta temporária. Erro: " + ex.Message);
                     }
                     finally
                     {

@@ -99,16 +99,20 @@ namespace Evvinor.Tests.Unidanfe
         }
 
         [Fact]
-        public void EnviarEmail_Entrega_E_FalhaSemSaidaDaUnidanfeException()
+        public void EnviarEmail_Entrega_E_FalhaComOuSemSaidaDaUnidanfeException()
         {
             var pasta = NovaPasta();
             UnidanfeServices.EnviarEmail(new UnidanfeConfiguration { PastaConfiguracao = pasta, Destinatarios = "cliente@exemplo.com", Assunto = "Nota", WaitProcess = true });
             Assert.Contains("Para: cliente@exemplo.com", File.ReadAllText(Directory.GetFiles(Path.Combine(pasta, "emails_ext")).Single()));
 
-            // Uma PastaPDF que não pode ser criada faz o console sair com erro e sem saída (log desligado).
+            // Uma PastaPDF que não pode ser criada faz o console sair com erro: sem saída com o log
+            // desligado, com o log e a exceção na saída com ele ligado.
             var arquivo = EscreverNFe(pasta);
-            var erro = Assert.Throws<UnidanfeException>(() => UnidanfeServices.EnviarEmail(new UnidanfeConfiguration { PastaConfiguracao = pasta, PastaPDF = Path.Combine(arquivo, "pdf"), WaitProcess = true }));
-            Assert.Contains("ErrorCode:", erro.Message);
+            foreach (var log in new[] { false, true })
+            {
+                var erro = Assert.Throws<UnidanfeException>(() => UnidanfeServices.EnviarEmail(new UnidanfeConfiguration { PastaConfiguracao = pasta, PastaPDF = Path.Combine(arquivo, "pdf"), WaitProcess = true, GravaLogProcesso = log }));
+                Assert.Contains("ErrorCode:", erro.Message);
+            }
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Evvinor.Unidanfe;
 using Evvinor.Unidanfe.Configurations;
 using Evvinor.Unidanfe.Console;
 using Evvinor.Unidanfe.Enumerations;
@@ -161,6 +162,35 @@ namespace Evvinor.Tests.Unidanfe
                     primeiro.Join();
                 }
             }
+        }
+
+        /// <summary>
+        /// O monitor anterior morreu dono do mutex da fila (aqui uma thread que termina sem soltá-lo): a
+        /// sondagem da biblioteca recebe o mutex abandonado e o solta, e o novo monitor assume a fila.
+        /// </summary>
+        [Fact]
+        public void MonitorMortoDonoDoMutex_SondagemDaBibliotecaSolta_NovoMonitorAssume()
+        {
+            var fila = Path.Combine(NovaPasta(), "fila_1");
+            Directory.CreateDirectory(fila);
+            var morto = new Thread(() => new Mutex(true, DfeQueueContext.GetMonitorMutexName(fila)));
+            morto.Start();
+            morto.Join();
+
+            // Sem o JSON na fila a biblioteca só sonda o monitor e não inicia processo.
+            UnidanfeServices.EnsureConsoleMonitorStartedAction(fila, Path.Combine(fila, "Evvinor.Unidanfe.Console_Dfe_x.json"));
+
+            var assumiu = false;
+            var novo = new Thread(() =>
+            {
+                using (var monitor = ConsoleMonitorService.Create(fila, true))
+                {
+                    assumiu = monitor != null;
+                }
+            });
+            novo.Start();
+            novo.Join();
+            Assert.True(assumiu, "o novo monitor não assumiu a fila");
         }
     }
 }
