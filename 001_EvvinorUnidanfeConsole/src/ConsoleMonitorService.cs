@@ -247,6 +247,8 @@ namespace Evvinor.Unidanfe.Console
             fileName = DfeQueueFiles.Combine(folder, Path.GetFileName(fileName));
             if (!DfeQueueFiles.Exists(fileName))
             {
+                // Sem o arquivo não há o que processar, mas a chave sai de queuedFiles como no finally.
+                queuedFiles.TryRemove(fileName, out _);
                 return;
             }
 

@@ -73,12 +73,13 @@ namespace Evvinor.Unidanfe.Console
         /// Order matters: the library is initialized first, then the two folder parameters, then
         /// the action-specific parameters.
         /// </summary>
-        private static void InitDLL(AcoesDLL acaoDll, UnidanfeConfiguration configuration)
+        private static void InitDLL(AcoesDLL acaoDll, UnidanfeConfiguration configuration, ref bool dllInitialized)
         {
             var acao = acaoDll.ToInitDll();
 
             ConsoleWriter.WriteLine(() => $"DFEINITB inicio acao={acao}", configuration);
             UnidanfeDLL.Initialize(acao);
+            dllInitialized = true;
             ConsoleWriter.WriteLine("DFEINITB retorno=sucesso", configuration);
 
             ConsoleWriter.WriteLine(() => $"acao: {acao}", configuration);
@@ -164,10 +165,10 @@ namespace Evvinor.Unidanfe.Console
                 ConsoleWriter.WriteLine(() => $"DLL configuration.PastaConfiguracao: {configuration.PastaConfiguracao}", configuration);
 
                 ConsoleWriter.WriteLine("Start executing ...", configuration);
-                InitDLL(acao, configuration);
-                // Set only after InitDLL succeeds, so Kill is never called on a library that was
+                // InitDLL sets the flag right after DFEINITB succeeds, so Kill also runs when a
+                // later parameter or the action setup fails, and never on a library that was
                 // never initialized.
-                dllInitialized = true;
+                InitDLL(acao, configuration, ref dllInitialized);
                 ConsoleWriter.WriteLine("DLL Initialized ...", configuration);
 
                 ConsoleWriter.WriteLine("DFEEXECUTA inicio", configuration);
