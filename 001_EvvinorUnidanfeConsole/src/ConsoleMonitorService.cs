@@ -247,7 +247,8 @@ namespace Evvinor.Unidanfe.Console
             fileName = DfeQueueFiles.Combine(folder, Path.GetFileName(fileName));
             if (!DfeQueueFiles.Exists(fileName))
             {
-                // Sem o arquivo não há o que processar, mas a chave sai de queuedFiles como no finally.
+                // A file that is gone has nothing to process, but its key leaves queuedFiles as in
+                // the finally block.
                 queuedFiles.TryRemove(fileName, out _);
                 return;
             }
