@@ -247,6 +247,9 @@ namespace Evvinor.Unidanfe.Console
             fileName = DfeQueueFiles.Combine(folder, Path.GetFileName(fileName));
             if (!DfeQueueFiles.Exists(fileName))
             {
+                // A file that is gone has nothing to process, but its key leaves queuedFiles as in
+                // the finally block.
+                queuedFiles.TryRemove(fileName, out _);
                 return;
             }
 
