@@ -118,8 +118,8 @@ namespace Evvinor.Utility.Basic
 
         /// <summary>
         /// Nullable targets convert to their underlying type, and a null input stays null. Overflow
-        /// and format errors are rethrown as BasicException naming the value and type, and overflow
-        /// also reports the type's range.
+        /// and format errors, also those the type converter wraps in another exception, are rethrown
+        /// as BasicException naming the value and type, and overflow also reports the type's range.
         /// </summary>
         public static Object Convert(object @object, Type type)
         {
@@ -129,11 +129,11 @@ namespace Evvinor.Utility.Basic
             {
                 return Convert(@object, type, innerType);
             }
-            catch (OverflowException)
+            catch (Exception ex) when (ex is OverflowException || ex.InnerException is OverflowException)
             {
                 throw new BasicException("O valor '{0}' não é válido para o tipo '{1}'. Valor deve estar entre {2} e {3}.", @object, innerType.Name, GetValue(innerType, Limit.Minimum), GetValue(innerType, Limit.Maximum));
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex.InnerException is FormatException)
             {
                 throw new BasicException("O valor '{0}' não é válido para o tipo '{1}'", @object, innerType.Name);
             }

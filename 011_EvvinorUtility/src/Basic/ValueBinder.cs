@@ -58,7 +58,8 @@ namespace Evvinor.Utility.Basic
         }
 
         /// <summary>
-        /// Null and empty text both end as null and report false; whitespace is kept as given.
+        /// Null and empty text both end as null and report false; whitespace is kept as given, and
+        /// any other value, such as a JSON number or boolean, is written as its text.
         /// </summary>
         private static bool SetString(object @object, Action<object, object> setValue, object value)
         {
@@ -68,7 +69,7 @@ namespace Evvinor.Utility.Basic
                 changed = false;
                 value = default;
             }
-            setValue(@object, value);
+            setValue(@object, value?.ToString());
             return changed;
         }
 

@@ -76,6 +76,7 @@ namespace Evvinor.Tests.Libs
             var oldKey = state._savedKey;
             var newer = orchestrator.Reauthenticate(new SecretKey { Password = "segredo" }, "GEMINI");
             Assert.NotEqual(token.Key, newer.Key);
+            Assert.Equal("pt-BR", newer.CultureName);
             state._savedKey = oldKey;
             state._execution.Clear();
             Assert.Null(orchestrator.GetAuthenticationToken());

@@ -70,6 +70,9 @@ namespace Evvinor.Tests.Libs
                 Assert.Equal(new DateTime(2024, 12, 31), target.When);
                 Assert.Equal(DayOfWeek.Friday, target.Day);
                 Assert.Null(target.Optional);
+                // Um número do JSON numa propriedade de texto chega como seu texto.
+                ValueBinder.BindData(target, "{\"Text\":5}", null);
+                Assert.Equal("5", target.Text);
 
                 // Vazio: grava o mínimo do tipo (ou nulo) e avisa que nada foi setado.
                 Assert.False(ValueBinder.SetValue(target, typeof(Target).GetProperty("Number"), ""));
@@ -98,6 +101,9 @@ namespace Evvinor.Tests.Libs
                 // Números do JSON chegam como long.
                 var overflow = Assert.Throws<BasicException>(() => ConvertionHelper.Convert(300L, typeof(byte)));
                 Assert.Equal("O valor '300' não é válido para o tipo 'Byte'. Valor deve estar entre 0 e 255.", ExceptionHelper.GetMessage(overflow));
+                // Texto passa pelo conversor do tipo, que embrulha o erro de formato ou de faixa.
+                Assert.Equal("O valor 'abc' não é válido para o tipo 'Int32'", ExceptionHelper.GetMessage(Assert.Throws<BasicException>(() => ConvertionHelper.Convert("abc", typeof(int?)))));
+                Assert.Equal("O valor '300' não é válido para o tipo 'Byte'. Valor deve estar entre 0 e 255.", ExceptionHelper.GetMessage(Assert.Throws<BasicException>(() => ConvertionHelper.Convert("300", typeof(byte)))));
                 Assert.Throws<Exception>(() => ConvertionHelper.Convert(null, null, typeof(int)));
             }
             finally

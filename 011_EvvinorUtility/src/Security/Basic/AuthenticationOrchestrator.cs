@@ -116,8 +116,8 @@ namespace Evvinor.Utility.Security.Basic
         public AuthenticationToken Reauthenticate(SecretKey securityKey, string productIdentifier)
         {
             // Signs in again as the current identity with the given password and issues a new
-            // identifier.
-            return Authenticate(GetBasicCredentials(securityKey), productIdentifier, null);
+            // identifier, keeping the culture of the current token.
+            return Authenticate(GetBasicCredentials(securityKey), productIdentifier, GetAuthenticationToken()?.CultureName);
         }
 
 		public AuthenticationToken Authenticate(BasicCredentials credentials, String productIdentifier, string cultureName)
