@@ -51,7 +51,7 @@ namespace System.Linq
 			foreach (var sortDef in sortDefinitions)
 			{
 				// Obtém a propriedade definida na classe.
-				var propInEntity = ent.GetProperty(sortDef.Property);
+				var propInEntity = sortDef.Property == null ? null : ent.GetProperty(sortDef.Property);
 
 				// ! Caso seja NotMapped (não seja uma coluna) ou a propriedade seja inválida, a ordenação por ela é ignorada.
 				if (propInEntity == null
