@@ -68,8 +68,8 @@ namespace Evvinor.Utility.Web.Basic.Api
 
         private async Task<bool> ProcessError(string message, string details, Action errorAction, bool silent, bool waitErrorDialog)
         {
-            // Runs the after-request callback before the message is shown, and the finally block
-            // runs it again, so it executes twice on errors.
+            // Runs the after-request callback before the message is shown; the finally block of
+            // Invoke then skips it, so it executes once on errors too.
             await TryInvoke(_afterRequest, silent);
             errorAction?.Invoke();
             // Unlike the other callbacks this one is called without a null check and must be
@@ -81,8 +81,8 @@ namespace Evvinor.Utility.Web.Basic.Api
         private async Task<bool> ProcessError(HttpResponseMessage response, Action errorAction, bool silent, bool waitErrorDialog)
         {
             var result = await response.Content.ReadAsStringAsync();
-            // Only 500 bodies are read as ApiErrorResult JSON; other failures use the reason
-            // phrase, and 401 needs no message.
+            // Only 500 bodies are read as ApiErrorResult JSON; other failures, and a 500 without a
+            // message, use the reason phrase, and 401 needs no message.
             var error = response.StatusCode == HttpStatusCode.Unauthorized ? null : response.StatusCode == HttpStatusCode.InternalServerError ? JsonConvert.DeserializeObject<ApiErrorResult>(result) : new ApiErrorResult { Message = response.ReasonPhrase };
             if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
@@ -93,7 +93,7 @@ namespace Evvinor.Utility.Web.Basic.Api
                 }
                 return true;
             }
-            await ProcessError(error.Message, response.RequestMessage?.RequestUri?.ToString(), errorAction, silent, waitErrorDialog);
+            await ProcessError(error?.Message ?? response.ReasonPhrase, response.RequestMessage?.RequestUri?.ToString(), errorAction, silent, waitErrorDialog);
             return true;
         }
 
@@ -128,6 +128,8 @@ namespace Evvinor.Utility.Web.Basic.Api
             // Runs before the try, so an exception from the before-request callback skips the
             // after-request callback.
             await TryInvoke(_beforeRequest, silent);
+            // True once ProcessError has run the after-request callback, before its message.
+            var afterRequestDone = false;
 
             try
             {
@@ -139,6 +141,7 @@ namespace Evvinor.Utility.Web.Basic.Api
                     using (var client = GetClient(handler))
                     {
                         var response = await functionToExecute(client, requestUri);
+                        afterRequestDone = processError && !response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.Unauthorized;
                         // The response is fully processed and read before the client and handler
                         // are disposed.
                         return await ProcessResponse<TResult>(response, errorAction, silent, processError, waitErrorDialog);
@@ -151,14 +154,15 @@ namespace Evvinor.Utility.Web.Basic.Api
                 // instead of reaching the caller.
                 if (processError)
                 {
+                    afterRequestDone = true;
                     await ProcessError(ex.Message, ex.ToString(), errorAction, silent, waitErrorDialog);
                 }
             }
             finally
             {
-                // Always runs, on success, failure or exception, so each before-request call is
-                // matched.
-                await TryInvoke(_afterRequest, silent);
+                // Runs on success, failure or exception unless ProcessError already did, so each
+                // before-request call is matched once.
+                if (!afterRequestDone) { await TryInvoke(_afterRequest, silent); }
             }
 
             return GetFailureResponse<TResult>();
@@ -167,6 +171,7 @@ namespace Evvinor.Utility.Web.Basic.Api
         private async Task<bool> Invoke(Func<HttpClient, string, Task<HttpResponseMessage>> functionToExecute, string requestUri, Action errorAction, bool silent, bool processError, bool waitErrorDialog)
         {
             await TryInvoke(_beforeRequest, silent);
+            var afterRequestDone = false;
             try
             {
                 using (var handler = new HttpClientHandler())
@@ -175,6 +180,7 @@ namespace Evvinor.Utility.Web.Basic.Api
                     using (var client = GetClient(handler))
                     {
                         var response = await functionToExecute(client, requestUri);
+                        afterRequestDone = processError && !response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.Unauthorized;
                         return await ProcessResponse(response, errorAction, silent, processError, waitErrorDialog);
                     }
                 }
@@ -183,12 +189,13 @@ namespace Evvinor.Utility.Web.Basic.Api
             {
                 if (processError)
                 {
+                    afterRequestDone = true;
                     await ProcessError(ex.Message, ex.ToString(), errorAction, silent, waitErrorDialog);
                 }
             }
             finally
             {
-                await TryInvoke(_afterRequest, silent);
+                if (!afterRequestDone) { await TryInvoke(_afterRequest, silent); }
             }
 
             return false;
@@ -197,6 +204,8 @@ namespace Evvinor.Utility.Web.Basic.Api
         private async Task<ApiRequestResponse<TResult>> Invoke<TValue, TResult>(Func<HttpClient, string, TValue, Task<HttpResponseMessage>> functionToExecute, string requestUri, TValue value, Action errorAction, bool silent, bool processError, bool waitErrorDialog)
         {
             await TryInvoke(_beforeRequest, silent);
+            // True once ProcessError has run the after-request callback, before its message.
+            var afterRequestDone = false;
 
             try
             {
@@ -206,6 +215,7 @@ namespace Evvinor.Utility.Web.Basic.Api
                     using (var client = GetClient(handler))
                     {
                         var response = await functionToExecute(client, requestUri, value);
+                        afterRequestDone = processError && !response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.Unauthorized;
                         return await ProcessResponse<TResult>(response, errorAction, silent, processError, waitErrorDialog);
                     }
                 }
@@ -214,12 +224,13 @@ namespace Evvinor.Utility.Web.Basic.Api
             {
                 if (processError)
                 {
+                    afterRequestDone = true;
                     await ProcessError(ex.Message, ex.ToString(), errorAction, silent, waitErrorDialog);
                 }
             }
             finally
             {
-                await TryInvoke(_afterRequest, silent);
+                if (!afterRequestDone) { await TryInvoke(_afterRequest, silent); }
             }
 
             return GetFailureResponse<TResult>();
@@ -228,6 +239,7 @@ namespace Evvinor.Utility.Web.Basic.Api
         private async Task<bool> Invoke<TValue>(Func<HttpClient, string, TValue, Task<HttpResponseMessage>> functionToExecute, string requestUri, TValue value, Action errorAction, bool silent, bool processError, bool waitErrorDialog)
         {
             await TryInvoke(_beforeRequest, silent);
+            var afterRequestDone = false;
             try
             {
                 using (var handler = new HttpClientHandler())
@@ -236,6 +248,7 @@ namespace Evvinor.Utility.Web.Basic.Api
                     using (var client = GetClient(handler))
                     {
                         var response = await functionToExecute(client, requestUri, value);
+                        afterRequestDone = processError && !response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.Unauthorized;
                         return await ProcessResponse(response, errorAction, silent, processError, waitErrorDialog);
                     }
                 }
@@ -244,12 +257,13 @@ namespace Evvinor.Utility.Web.Basic.Api
             {
                 if (processError)
                 {
+                    afterRequestDone = true;
                     await ProcessError(ex.Message, ex.ToString(), errorAction, silent, waitErrorDialog);
                 }
             }
             finally
             {
-                await TryInvoke(_afterRequest, silent);
+                if (!afterRequestDone) { await TryInvoke(_afterRequest, silent); }
             }
 
             return false;
