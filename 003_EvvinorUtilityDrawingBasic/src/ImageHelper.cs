@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -38,14 +39,14 @@ namespace Evvinor.Utility.Drawing.Basic
                     if ((long)width * maxHeight >= (long)height * maxWidth)
                     {
                         // Integer division truncates, so 1000x600 capped at 500x500 gives
-                        // 600*500/1000 = 300, so 500x300. A very thin picture can shrink to 0,
-                        // which Bitmap rejects.
-                        height = height * maxWidth / width;
+                        // 600*500/1000 = 300, so 500x300. A very thin picture keeps at least 1
+                        // pixel, since Bitmap rejects 0.
+                        height = Math.Max(1, height * maxWidth / width);
                         width = maxWidth;
                     }
                     else
                     {
-                        width = width * maxHeight / height;
+                        width = Math.Max(1, width * maxHeight / height);
                         height = maxHeight;
                     }
                 }
