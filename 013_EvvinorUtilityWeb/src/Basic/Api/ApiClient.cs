@@ -68,8 +68,8 @@ namespace Evvinor.Utility.Web.Basic.Api
 
         private async Task<bool> ProcessError(string message, string details, Action errorAction, bool silent, bool waitErrorDialog)
         {
-            // Runs the after-request callback before the message is shown; the finally block of
-            // Invoke then skips it, so it executes once on errors too.
+            // Runs the after-request callback before the message is shown, and the finally block
+            // runs it again, so it executes twice on errors.
             await TryInvoke(_afterRequest, silent);
             errorAction?.Invoke();
             // Unlike the other callbacks this one is called without a null check and must be
@@ -128,8 +128,6 @@ namespace Evvinor.Utility.Web.Basic.Api
             // Runs before the try, so an exception from the before-request callback skips the
             // after-request callback.
             await TryInvoke(_beforeRequest, silent);
-            // True once ProcessError has run the after-request callback, before its message.
-            var afterRequestDone = false;
 
             try
             {
@@ -141,7 +139,6 @@ namespace Evvinor.Utility.Web.Basic.Api
                     using (var client = GetClient(handler))
                     {
                         var response = await functionToExecute(client, requestUri);
-                        afterRequestDone = processError && !response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.Unauthorized;
                         // The response is fully processed and read before the client and handler
                         // are disposed.
                         return await ProcessResponse<TResult>(response, errorAction, silent, processError, waitErrorDialog);
@@ -154,15 +151,14 @@ namespace Evvinor.Utility.Web.Basic.Api
                 // instead of reaching the caller.
                 if (processError)
                 {
-                    afterRequestDone = true;
                     await ProcessError(ex.Message, ex.ToString(), errorAction, silent, waitErrorDialog);
                 }
             }
             finally
             {
-                // Runs on success, failure or exception unless ProcessError already did, so each
-                // before-request call is matched once.
-                if (!afterRequestDone) { await TryInvoke(_afterRequest, silent); }
+                // Always runs, on success, failure or exception, so each before-request call is
+                // matched.
+                await TryInvoke(_afterRequest, silent);
             }
 
             return GetFailureResponse<TResult>();
@@ -171,7 +167,6 @@ namespace Evvinor.Utility.Web.Basic.Api
         private async Task<bool> Invoke(Func<HttpClient, string, Task<HttpResponseMessage>> functionToExecute, string requestUri, Action errorAction, bool silent, bool processError, bool waitErrorDialog)
         {
             await TryInvoke(_beforeRequest, silent);
-            var afterRequestDone = false;
             try
             {
                 using (var handler = new HttpClientHandler())
@@ -180,7 +175,6 @@ namespace Evvinor.Utility.Web.Basic.Api
                     using (var client = GetClient(handler))
                     {
                         var response = await functionToExecute(client, requestUri);
-                        afterRequestDone = processError && !response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.Unauthorized;
                         return await ProcessResponse(response, errorAction, silent, processError, waitErrorDialog);
                     }
                 }
@@ -189,13 +183,12 @@ namespace Evvinor.Utility.Web.Basic.Api
             {
                 if (processError)
                 {
-                    afterRequestDone = true;
                     await ProcessError(ex.Message, ex.ToString(), errorAction, silent, waitErrorDialog);
                 }
             }
             finally
             {
-                if (!afterRequestDone) { await TryInvoke(_afterRequest, silent); }
+                await TryInvoke(_afterRequest, silent);
             }
 
             return false;
@@ -204,8 +197,6 @@ namespace Evvinor.Utility.Web.Basic.Api
         private async Task<ApiRequestResponse<TResult>> Invoke<TValue, TResult>(Func<HttpClient, string, TValue, Task<HttpResponseMessage>> functionToExecute, string requestUri, TValue value, Action errorAction, bool silent, bool processError, bool waitErrorDialog)
         {
             await TryInvoke(_beforeRequest, silent);
-            // True once ProcessError has run the after-request callback, before its message.
-            var afterRequestDone = false;
 
             try
             {
@@ -215,7 +206,6 @@ namespace Evvinor.Utility.Web.Basic.Api
                     using (var client = GetClient(handler))
                     {
                         var response = await functionToExecute(client, requestUri, value);
-                        afterRequestDone = processError && !response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.Unauthorized;
                         return await ProcessResponse<TResult>(response, errorAction, silent, processError, waitErrorDialog);
                     }
                 }
@@ -224,13 +214,12 @@ namespace Evvinor.Utility.Web.Basic.Api
             {
                 if (processError)
                 {
-                    afterRequestDone = true;
                     await ProcessError(ex.Message, ex.ToString(), errorAction, silent, waitErrorDialog);
                 }
             }
             finally
             {
-                if (!afterRequestDone) { await TryInvoke(_afterRequest, silent); }
+                await TryInvoke(_afterRequest, silent);
             }
 
             return GetFailureResponse<TResult>();
@@ -239,7 +228,6 @@ namespace Evvinor.Utility.Web.Basic.Api
         private async Task<bool> Invoke<TValue>(Func<HttpClient, string, TValue, Task<HttpResponseMessage>> functionToExecute, string requestUri, TValue value, Action errorAction, bool silent, bool processError, bool waitErrorDialog)
         {
             await TryInvoke(_beforeRequest, silent);
-            var afterRequestDone = false;
             try
             {
                 using (var handler = new HttpClientHandler())
@@ -248,7 +236,6 @@ namespace Evvinor.Utility.Web.Basic.Api
                     using (var client = GetClient(handler))
                     {
                         var response = await functionToExecute(client, requestUri, value);
-                        afterRequestDone = processError && !response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.Unauthorized;
                         return await ProcessResponse(response, errorAction, silent, processError, waitErrorDialog);
                     }
                 }
@@ -257,13 +244,12 @@ namespace Evvinor.Utility.Web.Basic.Api
             {
                 if (processError)
                 {
-                    afterRequestDone = true;
                     await ProcessError(ex.Message, ex.ToString(), errorAction, silent, waitErrorDialog);
                 }
             }
             finally
             {
-                if (!afterRequestDone) { await TryInvoke(_afterRequest, silent); }
+                await TryInvoke(_afterRequest, silent);
             }
 
             return false;
