@@ -81,8 +81,8 @@ namespace Evvinor.Utility.Web.Basic.Api
         private async Task<bool> ProcessError(HttpResponseMessage response, Action errorAction, bool silent, bool waitErrorDialog)
         {
             var result = await response.Content.ReadAsStringAsync();
-            // Only 500 bodies are read as ApiErrorResult JSON; other failures use the reason
-            // phrase, and 401 needs no message.
+            // Only 500 bodies are read as ApiErrorResult JSON; other failures, and a 500 without a
+            // message, use the reason phrase, and 401 needs no message.
             var error = response.StatusCode == HttpStatusCode.Unauthorized ? null : response.StatusCode == HttpStatusCode.InternalServerError ? JsonConvert.DeserializeObject<ApiErrorResult>(result) : new ApiErrorResult { Message = response.ReasonPhrase };
             if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
@@ -93,7 +93,7 @@ namespace Evvinor.Utility.Web.Basic.Api
                 }
                 return true;
             }
-            await ProcessError(error.Message, response.RequestMessage?.RequestUri?.ToString(), errorAction, silent, waitErrorDialog);
+            await ProcessError(error?.Message ?? response.ReasonPhrase, response.RequestMessage?.RequestUri?.ToString(), errorAction, silent, waitErrorDialog);
             return true;
         }
 
