@@ -172,9 +172,9 @@ namespace Evvinor.Unidanfe.Console
                 ConsoleWriter.WriteLine("DLL Initialized ...", configuration);
 
                 ConsoleWriter.WriteLine("DFEEXECUTA inicio", configuration);
-                var startProcessRsult = UnidanfeDLL.StartProcess();
-                LastStartProcessResult = startProcessRsult;
-                ConsoleWriter.WriteLine(() => $"DFEEXECUTA retorno={startProcessRsult}", configuration);
+                var startProcessResult = UnidanfeDLL.StartProcess();
+                LastStartProcessResult = startProcessResult;
+                ConsoleWriter.WriteLine(() => $"DFEEXECUTA retorno={startProcessResult}", configuration);
                 // A nonblank error text from the library is raised as an exception after the
                 // result is stored.
                 ValidateResult(configuration);
