@@ -129,8 +129,7 @@ namespace Evvinor.Unidanfe.Console
             ConsoleWriter.WriteLine("DFEGETERRO inicio", configuration);
             // The library returns a pointer to an ANSI string; an empty or blank text means the
             // last call found no error.
-            var returnPointer = UnidanfeDLL.GetError();
-            var erroRetorno = Marshal.PtrToStringAnsi(returnPointer);
+            var erroRetorno = Marshal.PtrToStringAnsi(UnidanfeDLL.GetError());
             ConsoleWriter.WriteLine(() => $"DFEGETERRO retorno={erroRetorno}", configuration);
 
             if (!string.IsNullOrWhiteSpace(erroRetorno))
