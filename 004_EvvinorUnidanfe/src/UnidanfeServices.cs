@@ -95,10 +95,10 @@ namespace Evvinor.Unidanfe
             try
             {
                 var now = DateTime.UtcNow;
-                DateTime running;
+                DateTime nextCleanupUtc;
                 lock (tempCleanupLock)
                 {
-                    if (tempCleanupUtcByDirectory.TryGetValue(pastaTemp, out running) && running > now)
+                    if (tempCleanupUtcByDirectory.TryGetValue(pastaTemp, out nextCleanupUtc) && nextCleanupUtc > now)
                     {
                         return;
                     }
@@ -647,7 +647,7 @@ namespace Evvinor.Unidanfe
         internal static void Execute(UnidanfeConfiguration configuration, AcoesDLL action, out object result)
         {
             result = null;
-            object ret = null;
+            object unidanfeResult = null;
 
             Initialize();
 
@@ -691,7 +691,7 @@ namespace Evvinor.Unidanfe
                 {
                     WaitQueuedConsoleFileProcessedAction(fileName, pastaTemp);
                 }
-                result = ret;
+                result = unidanfeResult;
                 return;
             }
 
@@ -714,7 +714,7 @@ namespace Evvinor.Unidanfe
             };
 
             var strRetorno = "";
-            var monitorStarted = false;
+            var processStarted = false;
 
             try
             {
@@ -763,7 +763,7 @@ namespace Evvinor.Unidanfe
                                 }
                             };
 
-                            monitorStarted = process.Start();
+                            processStarted = process.Start();
                             process.BeginOutputReadLine();
                             process.BeginErrorReadLine();
 
@@ -799,7 +799,7 @@ namespace Evvinor.Unidanfe
                                     MaxProcessOutputChars);
                             }
 
-                            ret = ExtractUnidanfeResult(strRetorno);
+                            unidanfeResult = ExtractUnidanfeResult(strRetorno);
 
                             var processExitCode = process.ExitCode;
                             // A nonzero exit code is a failure whether or not the process wrote
@@ -812,7 +812,7 @@ namespace Evvinor.Unidanfe
                     }
                     else
                     {
-                        monitorStarted = process.Start();
+                        processStarted = process.Start();
                     }
 
                     process.Close();
@@ -822,14 +822,14 @@ namespace Evvinor.Unidanfe
             {
                 // The command file is kept once the process started, since the child may still be
                 // reading it.
-                if (!monitorStarted)
+                if (!processStarted)
                 {
                     DeleteFileIfExists(configFile.FullName);
                 }
                 throw;
             }
 
-            result = ret;
+            result = unidanfeResult;
         }
 
         /// <summary>
@@ -864,11 +864,11 @@ namespace Evvinor.Unidanfe
                     StreamWriter sw = null;
                     try
                     {
-                        var sTemp = Path.Combine(DefinirPastaTemp(configuration, Path.Combine(EmbeddedAssembly.CurrentDirectory, "Evvinor_EXE")), Guid.NewGuid().ToString("N") + "-dfe.xml");
+                        var arquivoTemp = Path.Combine(DefinirPastaTemp(configuration, Path.Combine(EmbeddedAssembly.CurrentDirectory, "Evvinor_EXE")), Guid.NewGuid().ToString("N") + "-dfe.xml");
 
-                        sw = File.CreateText(sTemp);
+                        sw = File.CreateText(arquivoTemp);
                         sw.Write(configuration.Arquivo);
-                        configuration.Arquivo = sTemp;
+                        configuration.Arquivo = arquivoTemp;
                     }
                     catch (Exception ex)
                     {
