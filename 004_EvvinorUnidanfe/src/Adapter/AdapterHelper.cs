@@ -38,13 +38,13 @@ namespace Evvinor.Unidanfe.Adapter
             {
                 try
                 {
-                    var result = bool.TryParse(value.ToString(), out var x);
+                    var result = bool.TryParse(value.ToString(), out var booleanValue);
                     if (!result)
                     {
                         return null;
                     }
 
-                    return x;
+                    return booleanValue;
                 }
                 catch
                 {
@@ -59,13 +59,13 @@ namespace Evvinor.Unidanfe.Adapter
             {
                 // value is never null here because ChangeType returns early on null; the catch
                 // covers a ToString that throws.
-                var result = int.TryParse(value.ToString(), out var x);
+                var result = int.TryParse(value.ToString(), out var intValue);
                 if (!result)
                 {
                     return null;
                 }
 
-                return x;
+                return intValue;
             }
             catch
             {
@@ -110,8 +110,8 @@ namespace Evvinor.Unidanfe.Adapter
                     // A Nullable<enum> is read through its enum type, and the number is returned as
                     // that enum so it can be set on either kind of property.
                     var enumType = Nullable.GetUnderlyingType(conversionType) ?? conversionType;
-                    var enunValues = Enum.GetValues(enumType).Cast<int>().Where(enun => enun == intValue).FirstOrDefault();
-                    return Enum.ToObject(enumType, enunValues);
+                    var enumValue = Enum.GetValues(enumType).Cast<int>().Where(memberValue => memberValue == intValue).FirstOrDefault();
+                    return Enum.ToObject(enumType, enumValue);
                 }
                 else if (conversionType.IsGenericType && conversionType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
                 {
@@ -136,28 +136,28 @@ namespace Evvinor.Unidanfe.Adapter
                 }
                 else if (conversionType == typeof(TimeSpan) || conversionType == typeof(TimeSpan?))
                 {
-                    var result = TimeSpan.TryParse(value.ToString(), out var x);
+                    var result = TimeSpan.TryParse(value.ToString(), out var timeSpan);
                     if (!result)
                     {
                         return null;
                     }
                     else
                     {
-                        return x;
+                        return timeSpan;
                     }
                 }
                 else if (conversionType == typeof(DateTime) || conversionType == typeof(DateTime?))
                 {
                     // Parsing uses the current culture, so the same date text can give different
                     // results on machines with different regional settings.
-                    var result = DateTime.TryParse(value.ToString(), out var x);
+                    var result = DateTime.TryParse(value.ToString(), out var dateTime);
                     if (!result)
                     {
                         return null;
                     }
                     else
                     {
-                        return x;
+                        return dateTime;
                     }
                 }
 
