@@ -38,8 +38,7 @@ namespace Evvinor.Unidanfe.Adapter
             {
                 try
                 {
-                    var result = bool.TryParse(value.ToString(), out var booleanValue);
-                    if (!result)
+                    if (!bool.TryParse(value.ToString(), out var booleanValue))
                     {
                         return null;
                     }
@@ -59,8 +58,7 @@ namespace Evvinor.Unidanfe.Adapter
             {
                 // value is never null here because ChangeType returns early on null; the catch
                 // covers a ToString that throws.
-                var result = int.TryParse(value.ToString(), out var intValue);
-                if (!result)
+                if (!int.TryParse(value.ToString(), out var intValue))
                 {
                     return null;
                 }
@@ -136,8 +134,7 @@ namespace Evvinor.Unidanfe.Adapter
                 }
                 else if (conversionType == typeof(TimeSpan) || conversionType == typeof(TimeSpan?))
                 {
-                    var result = TimeSpan.TryParse(value.ToString(), out var timeSpan);
-                    if (!result)
+                    if (!TimeSpan.TryParse(value.ToString(), out var timeSpan))
                     {
                         return null;
                     }
@@ -150,8 +147,7 @@ namespace Evvinor.Unidanfe.Adapter
                 {
                     // Parsing uses the current culture, so the same date text can give different
                     // results on machines with different regional settings.
-                    var result = DateTime.TryParse(value.ToString(), out var dateTime);
-                    if (!result)
+                    if (!DateTime.TryParse(value.ToString(), out var dateTime))
                     {
                         return null;
                     }

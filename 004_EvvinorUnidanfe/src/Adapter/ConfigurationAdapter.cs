@@ -11,8 +11,7 @@ namespace Evvinor.Unidanfe.Adapter
             // Only writable target properties are filled; those without a source property of the
             // same name keep their defaults.
             var properties = target.GetType().GetProperties().Where(w => w.CanWrite);
-            var sourceType = source.GetType();
-            var sourceProperties = sourceType.GetProperties().ToDictionary(p => p.Name);
+            var sourceProperties = source.GetType().GetProperties().ToDictionary(p => p.Name);
 
             foreach (var pi in properties)
             {
