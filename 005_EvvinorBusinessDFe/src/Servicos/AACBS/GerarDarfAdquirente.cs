@@ -28,11 +28,11 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
             var itens = new JArray();
             foreach (var s in envio.Solicitacoes)
             {
-                var obj = new JObject { ["chaveDFE"] = s.ChaveDFE, ["opcaoPagamento"] = s.OpcaoPagamento };
+                var item = new JObject { ["chaveDFE"] = s.ChaveDFE, ["opcaoPagamento"] = s.OpcaoPagamento };
                 // The match is exact and case-sensitive. Only "PAGAMENTO_PARCIAL" adds
                 // valorDarfParcial, and then ValorDarfParcial must have a value, or .Value throws.
-                if (s.OpcaoPagamento == "PAGAMENTO_PARCIAL") obj["valorDarfParcial"] = s.ValorDarfParcial.Value;
-                itens.Add(obj);
+                if (s.OpcaoPagamento == "PAGAMENTO_PARCIAL") item["valorDarfParcial"] = s.ValorDarfParcial.Value;
+                itens.Add(item);
             }
             return EnviarFiscal(Rota.Replace("{cnpj}", envio.Cnpj), itens.ToString(Formatting.None), RespostaAACBS.DarfAdquirente);
         }

@@ -119,46 +119,46 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
         /// so only the exact tamanho is accepted. Only ASCII 0-9 pass, not the other Unicode digits
         /// that char.IsDigit would accept.
         /// </summary>
-        private static string DigitosArquivo(Objeto obj, string nome, int tamanho, int? tamanhoAlternativo = null)
+        private static string DigitosArquivo(Objeto objeto, string nome, int tamanho, int? tamanhoAlternativo = null)
         {
-            string valor = obj.Texto(nome);
+            string valor = objeto.Texto(nome);
             if ((valor.Length != tamanho && valor.Length != tamanhoAlternativo) || valor.Any(c => c < '0' || c > '9'))
             {
-                throw obj.Invalido(nome);
+                throw objeto.Invalido(nome);
             }
             return valor;
         }
 
-        private static string ChaveArquivo(Objeto obj, string nome)
+        private static string ChaveArquivo(Objeto objeto, string nome)
         {
-            string valor = obj.Texto(nome);
+            string valor = objeto.Texto(nome);
             // Counts code points, not UTF-16 units: low surrogates are skipped, so a surrogate
             // pair counts once. 100 emoji (200 chars) pass; 101 do not.
             if (valor.Length == 0 || valor.Count(c => !char.IsLowSurrogate(c)) > 100)
             {
-                throw obj.Invalido(nome);
+                throw objeto.Invalido(nome);
             }
             return valor;
         }
 
-        private static string PaArquivo(Objeto obj)
+        private static string PaArquivo(Objeto objeto)
         {
-            string valor = obj.Texto("pa");
+            string valor = objeto.Texto("pa");
             if (!PeriodoApuracao.IsMatch(valor))
             {
-                throw obj.Invalido("pa");
+                throw objeto.Invalido("pa");
             }
             return valor;
         }
 
-        private static string DataCivilArquivo(Objeto obj, string nome)
+        private static string DataCivilArquivo(Objeto objeto, string nome)
         {
-            string valor = obj.Texto(nome);
+            string valor = objeto.Texto(nome);
             // Exact format with no surrounding whitespace, and the calendar is checked:
             // "2024-02-30" fails. The original text is returned, not a reformatted date.
             if (!DateTime.TryParseExact(valor, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
             {
-                throw obj.Invalido(nome);
+                throw objeto.Invalido(nome);
             }
             return valor;
         }
@@ -166,23 +166,23 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
         /// <summary>
         /// The plain Lista accepts an empty array; here at least one item is required.
         /// </summary>
-        private static List<T> ListaObrigatoriaArquivo<T>(Objeto obj, string nome, Func<Objeto, T> ler)
+        private static List<T> ListaObrigatoriaArquivo<T>(Objeto objeto, string nome, Func<Objeto, T> ler)
         {
-            List<T> itens = obj.Lista(nome, ler);
+            List<T> itens = objeto.Lista(nome, ler);
             if (itens.Count == 0)
             {
-                throw obj.Invalido(nome);
+                throw objeto.Invalido(nome);
             }
             return itens;
         }
 
-        private static int SequencialArquivo(Objeto obj)
+        private static int SequencialArquivo(Objeto objeto)
         {
             // Whole numbers from 1 to 99999999, eight digits at most.
-            int sequencial = obj.InteiroDoSchema("sequencial");
+            int sequencial = objeto.InteiroDoSchema("sequencial");
             if (sequencial < 1 || sequencial > 99999999)
             {
-                throw obj.Invalido("sequencial");
+                throw objeto.Invalido("sequencial");
             }
             return sequencial;
         }
@@ -291,8 +291,8 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
             // Tipo 1 carries niAdquirente and must not carry niContribuinte at this level; tipo 2
             // is the reverse. The forbidden member is checked before anything else is read, so its
             // presence is reported even when other fields are also wrong.
-            bool rad = tipo == 1;
-            string forbidden = rad ? "niContribuinte" : "niAdquirente";
+            bool adquirente = tipo == 1;
+            string forbidden = adquirente ? "niContribuinte" : "niAdquirente";
             if (pagamento.Tem(forbidden))
             {
                 throw pagamento.Invalido(forbidden);
@@ -302,24 +302,24 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
             {
                 NumeroDarf = DigitosArquivo(pagamento, "numeroDARF", 17),
                 Tipo = tipo,
-                NiAdquirente = rad ? DigitosArquivo(pagamento, "niAdquirente", 14) : null,
-                NiContribuinte = rad ? null : DigitosArquivo(pagamento, "niContribuinte", 14),
-                Composicao = ListaObrigatoriaArquivo(pagamento, "composicao", item => ComposicaoPagamento(item, rad)),
+                NiAdquirente = adquirente ? DigitosArquivo(pagamento, "niAdquirente", 14) : null,
+                NiContribuinte = adquirente ? null : DigitosArquivo(pagamento, "niContribuinte", 14),
+                Composicao = ListaObrigatoriaArquivo(pagamento, "composicao", item => ComposicaoPagamento(item, adquirente)),
             };
         }
 
-        private static ComposicaoPagamentoArquivo ComposicaoPagamento(Objeto item, bool rad)
+        private static ComposicaoPagamentoArquivo ComposicaoPagamento(Objeto item, bool adquirente)
         {
             item.Aceitar("sequencial", "pa", "vencimento", "niContribuinte", "chaveDFE", "principal", "multa", "juros", "total");
             bool hasNi = item.Tem("niContribuinte");
             bool hasChave = item.Tem("chaveDFE");
             // Under tipo 2 the items must not carry niContribuinte or chaveDFE; under tipo 1 both
             // are optional.
-            if (!rad && hasNi)
+            if (!adquirente && hasNi)
             {
                 throw item.Invalido("niContribuinte");
             }
-            if (!rad && hasChave)
+            if (!adquirente && hasChave)
             {
                 throw item.Invalido("chaveDFE");
             }
@@ -327,7 +327,7 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
             // Only under tipo 1 may vencimento be a full instant, recognised by a 'T'; otherwise
             // it must be a plain yyyy-MM-dd date. Under tipo 1 this read also means a missing or
             // non-text vencimento is reported before sequencial.
-            bool instant = rad && item.Texto("vencimento").IndexOf('T') >= 0;
+            bool instant = adquirente && item.Texto("vencimento").IndexOf('T') >= 0;
             return new ComposicaoPagamentoArquivo
             {
                 Sequencial = SequencialArquivo(item),
@@ -917,11 +917,11 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
 
             internal string Texto(string nome)
             {
-                JsonElement e = Campo(nome, JsonValueKind.String);
+                JsonElement elemento = Campo(nome, JsonValueKind.String);
                 // Text with characters not allowed in XML is rejected at this field's path, so
                 // every accepted string can be written to XML unchanged. Both exception types map
                 // to the same path.
-                try { return XmlConvert.VerifyXmlChars(e.GetString()); }
+                try { return XmlConvert.VerifyXmlChars(elemento.GetString()); }
                 catch (XmlException) { throw Invalido(nome); }
                 catch (InvalidOperationException) { throw Invalido(nome); }
             }
@@ -942,8 +942,8 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
 
             internal int Inteiro(string nome)
             {
-                JsonElement e = Campo(nome, JsonValueKind.Number);
-                if (!e.TryGetInt32(out int valor))
+                JsonElement elemento = Campo(nome, JsonValueKind.Number);
+                if (!elemento.TryGetInt32(out int valor))
                 {
                     throw Invalido(nome);
                 }
@@ -990,7 +990,7 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
             /// <summary>
             /// Digit limits are checked on the raw literal before converting, so excess precision
             /// is rejected instead of rounded. For "1.50e2": mantissa "1.50", 2 raw decimals,
-            /// digits "150", significant "15", exponent 2, so maisValorZeros = 2 - 2 - 1 = -1,
+            /// digits "150", significant "15", exponent 2, so casasDecimais = 2 - 2 - 1 = -1,
             /// giving 3 integer digits and 15 × 10 = 150.
             /// </summary>
             private decimal NumeroExato(string nome, int maxInteiras, int maxDecimais)
@@ -1009,7 +1009,7 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
                     return 0;
                 }
                 // Trailing zeros carry no precision: "12.340" needs only 2 decimals.
-                string semFzero = digitos.TrimEnd('0');
+                string significativos = digitos.TrimEnd('0');
                 int expoente = 0;
                 // An exponent that does not fit in int is rejected.
                 if (expoenteParts.Length > 1 && !int.TryParse(expoenteParts[1], NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out expoente))
@@ -1018,22 +1018,22 @@ namespace Evvinor.Business.DFe.Servicos.AACBS
                 }
                 // Positive means decimal places still needed, negative means zeros to append. The
                 // long keeps the subtraction from overflowing with an extreme exponent.
-                long maisValorZeros = decimaisBrutos - (long)expoente - (digitos.Length - semFzero.Length);
+                long casasDecimais = decimaisBrutos - (long)expoente - (digitos.Length - significativos.Length);
                 // For amounts, "0.05" gives 2 and passes as 5 / 100; "0.005" gives 3 and is
                 // rejected.
-                if (maisValorZeros > maxDecimais || semFzero.Length - maisValorZeros > maxInteiras)
+                if (casasDecimais > maxDecimais || significativos.Length - casasDecimais > maxInteiras)
                 {
                     throw Invalido(nome);
                 }
 
-                // Once the limits hold, semFzero has at most maxInteiras + maxDecimais digits, 18
-                // for amounts, which fits in decimal.
-                decimal unscaled = decimal.Parse(semFzero, CultureInfo.InvariantCulture);
-                for (; maisValorZeros < 0; maisValorZeros++)
+                // Once the limits hold, significativos has at most maxInteiras + maxDecimais digits,
+                // 18 for amounts, which fits in decimal.
+                decimal unscaled = decimal.Parse(significativos, CultureInfo.InvariantCulture);
+                for (; casasDecimais < 0; casasDecimais++)
                 {
                     unscaled *= 10;
                 }
-                for (; maisValorZeros > 0; maisValorZeros--)
+                for (; casasDecimais > 0; casasDecimais--)
                 {
                     unscaled /= 10;
                 }
