@@ -368,7 +368,7 @@ namespace Evvinor.Gemini
 
 		private async void CheckVersion()
 		{
-			var checkVersionResult = await VersionHelper.Check(_apiClient, showError: true);
+			var checkVersionResult = await VersionHelper.Check(_apiClient, silent: true);
 
 			// An outdated client shuts down (closing would only hide it in the tray), so the watchdog
 			// can update it.
@@ -1847,7 +1847,7 @@ namespace Evvinor.Gemini
 			// Cookies are reset before logging in again so stale session cookies are not sent.
 			ApiConfig.ResetCookieContainer();
 
-			var loginResult = await LoginTokenHelper.Login(_apiClient, Identification, showError: true);
+			var loginResult = await LoginTokenHelper.Login(_apiClient, Identification, silent: true);
 
 			// A failed renewal shuts the application down instead of leaving it running without a
 			// valid login.

@@ -29,7 +29,7 @@ namespace Evvinor.Gemini.Utility.Basic
             catch { }
         }
 
-        public static async Task<LoginFromTokenResult> Login(ApiClient apiClient, WorkstationIdentification identification, bool showError = false)
+        public static async Task<LoginFromTokenResult> Login(ApiClient apiClient, WorkstationIdentification identification, bool silent = false)
         {
             // The token held in memory comes before the stored file.
             var token = CurrentToken ?? Get();
@@ -40,7 +40,7 @@ namespace Evvinor.Gemini.Utility.Basic
             }
             
 
-            var loginResult = await apiClient.Post<byte[], TokenAuthenticationResponse>("Api/Auth/LoginFromToken", token, null, showError, false);
+            var loginResult = await apiClient.Post<byte[], TokenAuthenticationResponse>("Api/Auth/LoginFromToken", token, null, silent, false);
             if (loginResult != null && loginResult.Success)
             {
                 var authenticationTokenResult = loginResult.Value;

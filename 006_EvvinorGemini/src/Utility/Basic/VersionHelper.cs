@@ -13,14 +13,14 @@ namespace Evvinor.Gemini.Utility.Basic
         /// Verificar se a versão está atualizada
         /// </summary>
         /// <param name="client">Cliente de integração com a API</param>
-        /// <param name="showError">Silencioso (sem a caixa de espera)</param>
+        /// <param name="silent">Silencioso (sem a caixa de espera)</param>
         /// <returns></returns>
-        public static async Task<CheckVersionResult> Check(ApiClient client, bool showError = false)
+        public static async Task<CheckVersionResult> Check(ApiClient client, bool silent = false)
         {
             // Only a successful response whose value equals the local assembly version counts as
             // current; any other string, including one that differs only in format, is treated as
             // outdated.
-            var response = await client.Get<string>("Api/Auth/Version/", null, showError, false, false);
+            var response = await client.Get<string>("Api/Auth/Version/", null, silent, false, false);
 
             if(!response.Success)
             {
