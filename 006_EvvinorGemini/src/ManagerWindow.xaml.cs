@@ -143,7 +143,7 @@ namespace Evvinor.Gemini
 			}
 		}
 
-		private void _idleDetector_IsIdle(object sender, EventArgs e)
+		private void _idleDetector_Idle(object sender, EventArgs e)
 		{
 			ShowLockWindow();
 		}
@@ -184,7 +184,7 @@ namespace Evvinor.Gemini
 			_fileTransferManager = new FileTransferManager();
 			_idleDetector = new IdleDetector(TimeSpan.FromMinutes(5));
 
-			_idleDetector.Idle += _idleDetector_IsIdle;
+			_idleDetector.Idle += _idleDetector_Idle;
 			_texPingExecutor = new DispatcherTimedExecutor(Ping);
 			_texMappingSynchronizer = new DispatcherTimedExecutor(MappingSync, TimeSpan.FromMinutes(10));
 			_texFolderSecurity = new DispatcherTimedExecutor(EnsureFolderSecurity, TimeSpan.FromMinutes(5));
@@ -446,9 +446,9 @@ namespace Evvinor.Gemini
 					Files = selectedFiles.Select(fda => fda.ID).ToList(),
 				};
 
-				var ret = await _apiClient.Put<DeleteFilesRequest>("Api/Gemini/WorkstationFolderFile/Delete", request);
+				var deleted = await _apiClient.Put<DeleteFilesRequest>("Api/Gemini/WorkstationFolderFile/Delete", request);
 
-				if(ret)
+				if(deleted)
 				{
 					_dicFilesByFolder.TryGetValue(folderEntity, out var dicFilesByName);
 					var files = _grdFiles.ItemsSource as List<FileData>;
@@ -534,9 +534,9 @@ namespace Evvinor.Gemini
 
 				if(result == MessageDialogResult.Affirmative)
 				{
-					var ret = await _apiClient.Delete("Api/Gemini/WorkstationFolder/", folderEntity.ID);
+					var deleted = await _apiClient.Delete("Api/Gemini/WorkstationFolder/", folderEntity.ID);
 
-					if(ret)
+					if(deleted)
 					{
 						UnbindWorkstationFolder(folderEntity);
 						RefreshFolders();
@@ -565,9 +565,9 @@ namespace Evvinor.Gemini
 				Versions = selectedVersions.Select(fda => fda.ID).ToList(),
 			};
 
-			var ret = await _apiClient.Put<DeleteFileVersionsRequest>("Api/Gemini/WorkstationFolderFileVersion/Delete", request);
+			var deleted = await _apiClient.Put<DeleteFileVersionsRequest>("Api/Gemini/WorkstationFolderFileVersion/Delete", request);
 
-			if(ret)
+			if(deleted)
 			{
 				foreach(var selectedVersion in selectedVersions)
 				{
@@ -664,7 +664,7 @@ namespace Evvinor.Gemini
 			}
 		}
 
-		private async Task DownloadFolder(WorkstationFolder folder, string pathDoDownload, bool downloadSubFolders)
+		private async Task DownloadFolder(WorkstationFolder folder, string downloadPath, bool downloadSubFolders)
 		{
 			var result = await _apiClient.Get<IList<FileVersionDownload>>(
 				$"Api/Gemini/WorkstationFolder/Download/{folder.ID}",
@@ -689,11 +689,11 @@ namespace Evvinor.Gemini
 					// Versions are stored on the server under their version ID plus the original
 					// extension, not under the file name.
 					var fileName = $"{fileVersionDetails.VersionID}{extension}";
-					var filePDoDownload = Path.Combine(pathDoDownload, fileVersionDetails.Name);
+					var downloadFilePath = Path.Combine(downloadPath, fileVersionDetails.Name);
 
 					// Entries whose name would resolve outside the chosen target folder (for
 					// example "..\x.txt") are skipped.
-					if(!IsInsideFolder(pathDoDownload, filePDoDownload))
+					if(!IsInsideFolder(downloadPath, downloadFilePath))
 					{
 						continue;
 					}
@@ -702,7 +702,7 @@ namespace Evvinor.Gemini
 						folderServerPath,
 						fileName,
 						fileVersionDetails.Size,
-						filePDoDownload,
+						downloadFilePath,
 						EnqueueUserMessage,
 						EnqueueErrorMessage);
 				}
@@ -713,9 +713,9 @@ namespace Evvinor.Gemini
 
 					foreach(var subFolder in folders)
 					{
-						var subFolderPath = Path.Combine(pathDoDownload, new DirectoryInfo(subFolder.Path).Name);
+						var subFolderPath = Path.Combine(downloadPath, new DirectoryInfo(subFolder.Path).Name);
 
-						if(!IsInsideFolder(pathDoDownload, subFolderPath))
+						if(!IsInsideFolder(downloadPath, subFolderPath))
 						{
 							continue;
 						}
@@ -996,13 +996,13 @@ namespace Evvinor.Gemini
 			{
 				if(Directory.Exists(path))
 				{
-					var di = new DirectoryInfo(path);
+					var directoryInfo = new DirectoryInfo(path);
 
 					// Only directories the server already knows are descended into; new subfolders
 					// found below are added by the inner call and are visited on the next run.
 					if(_dicFoldersByPath.TryGetValue(path, out var folderEntity))
 					{
-						await EnsureMapping(folderEntity, di, dicPathsByMother);
+						await EnsureMapping(folderEntity, directoryInfo, dicPathsByMother);
 						await EnsureMapping(folderEntity.ID, dicPathsByMother);
 					}
 				}
@@ -1603,17 +1603,17 @@ namespace Evvinor.Gemini
 
 			_folderForm = new FolderForm(this, folderEntity);
 
-			RoutedEventHandler workstationForm_ClosingFinished = null;
+			RoutedEventHandler folderForm_ClosingFinished = null;
 
-			workstationForm_ClosingFinished = (o, args) =>
+			folderForm_ClosingFinished = (o, args) =>
 			{
-				_folderForm.ClosingFinished -= workstationForm_ClosingFinished;
+				_folderForm.ClosingFinished -= folderForm_ClosingFinished;
 				_fclFlyouts.Items.Remove(_folderForm);
 
 				_folderForm = null;
 			};
 
-			_folderForm.ClosingFinished += workstationForm_ClosingFinished;
+			_folderForm.ClosingFinished += folderForm_ClosingFinished;
 			_fclFlyouts.Items.Add(_folderForm);
 			_folderForm.IsOpen = true;
 		}

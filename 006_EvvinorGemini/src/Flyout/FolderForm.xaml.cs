@@ -136,16 +136,16 @@ namespace Evvinor.Gemini.Flyout
             {
                 // Capture this before Entity.Enabled is overwritten below, since the comparison
                 // needs the old value.
-                var update = Entity.Enabled != _tswEnabled.IsChecked.Value;
+                var enabledChanged = Entity.Enabled != _tswEnabled.IsChecked.Value;
                 // Nothing is sent and the flyout stays open when neither the description nor the
                 // enabled state changed.
-                if(Entity.Description != description || update)
+                if(Entity.Description != description || enabledChanged)
                 {
                     Entity.Description = description;
                     Entity.Enabled = _tswEnabled.IsChecked.Value;
 
                     var request = new WorkstationFolderEditRequest { Folder = Entity };
-                    if(update)
+                    if(enabledChanged)
                     {
                         // Only a change of the enabled state asks whether to propagate; the
                         // default focus is "No", so pressing Enter does not propagate.

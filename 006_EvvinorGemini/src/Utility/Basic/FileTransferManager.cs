@@ -54,14 +54,14 @@ namespace Evvinor.Gemini.Utility.Basic
         /// <summary>
         /// Gere a chave única para transferência
         /// </summary>
-        /// <param name="TransferType">Tipo de transferência</param>
+        /// <param name="transferType">Tipo de transferência</param>
         /// <param name="fileName">Caminho do arquivo</param>
         /// <returns>Chave do transferência</returns>
-        private string GetTransferKey(TransferType TransferType, string fileName)
+        private string GetTransferKey(TransferType transferType, string fileName)
         {
             // Plain concatenation with no separator, e.g. "UploadC:\a.txt"; the type name and the
             // path together must stay unique.
-            return $"{TransferType}{fileName}";
+            return $"{transferType}{fileName}";
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Evvinor.Gemini.Utility.Basic
                 // Removal waits 10 seconds after the transfer ends, so a final percentage stays
                 // visible to readers of GetTransfers before the entry goes.
                 var key = GetTransferKey(transferType, filePath);
-                _transfers.TryRemove(key, out FileTransferInfo fileTransferInveter);
+                _transfers.TryRemove(key, out FileTransferInfo _);
             });
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace Evvinor.Gemini.Utility.Basic
         {
             // A restored copy that stays available for at least 3 more hours is used as it is, so
             // no new restore is started.
-            if (metadata.RestoreExpiration is DateTime RestoreExpiration && RestoreExpiration >= DateTime.Now.AddHours(3))
+            if (metadata.RestoreExpiration is DateTime restoreExpiration && restoreExpiration >= DateTime.Now.AddHours(3))
             {
                 return;
             }
@@ -516,8 +516,8 @@ namespace Evvinor.Gemini.Utility.Basic
             _transfers.TryAdd(GetTransferKey(TransferType.Download, localFilePath), new FileTransferInfo(localFilePath, TransferType.Download, 0));
             try
             {
-                var cancellationToken = new CancellationTokenSource();
-                _downloadCancellationTokens.Enqueue(cancellationToken);
+                var cancellationTokenSource = new CancellationTokenSource();
+                _downloadCancellationTokens.Enqueue(cancellationTokenSource);
                 using (var client = new AmazonS3Client(_workstationConfig.AwsConfig.Credentials, _workstationConfig.AwsConfig.Region))
                 {
                     using (var transferUtility = new TransferUtility(client))
@@ -544,7 +544,7 @@ namespace Evvinor.Gemini.Utility.Basic
                             FilePath = localFilePath
                         };
                         downloadRequest.WriteObjectProgressEvent += Request_WriteObjectProgressEvent;
-                        await transferUtility.DownloadAsync(downloadRequest, cancellationToken.Token);
+                        await transferUtility.DownloadAsync(downloadRequest, cancellationTokenSource.Token);
                     }
                 }
 

@@ -193,7 +193,7 @@ namespace Evvinor.Gemini.Utility.Basic
         /// <param name="state">O estado</param>
         protected override void Callback(object state)
         {
-            DispatcherOperationCallback TimerHandler = delegate
+            DispatcherOperationCallback timerHandler = delegate
             {
                 _action?.Invoke();
                 return default;
@@ -201,7 +201,7 @@ namespace Evvinor.Gemini.Utility.Basic
 
             // BeginInvoke queues and returns at once, so slow actions pile up on the dispatcher
             // rather than blocking the timer; after Dispose the null dispatcher skips the call.
-            _dispatcher?.BeginInvoke(DispatcherPriority.Normal, TimerHandler, default);
+            _dispatcher?.BeginInvoke(DispatcherPriority.Normal, timerHandler, default);
         }
 
         /// <summary>
