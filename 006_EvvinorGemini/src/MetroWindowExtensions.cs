@@ -81,15 +81,14 @@ namespace Evvinor.Gemini
                                                                                                           NegativeButtonText = TranslationManager.Generic.Get("Cancel")
                                                                                                       });
 
-            var controller = progressDialogController;
-            controller.SetIndeterminate();
+            progressDialogController.SetIndeterminate();
 
             // The last pass only checks for a cancel made during the final second.
             for (int i = 0; i <= secondsToWait; i++)
             {
-                if (controller.IsCanceled)
+                if (progressDialogController.IsCanceled)
                 {
-                    await controller.CloseAsync();
+                    await progressDialogController.CloseAsync();
                     // cancelAction is a plain Action: an async lambda passed here runs
                     // fire-and-forget and is not awaited before this method returns.
                     cancelAction?.Invoke();
@@ -101,11 +100,11 @@ namespace Evvinor.Gemini
                 // evaluated after the delay; with 10 seconds it shows 10, then 9, ... 0.
                 if (i < secondsToWait)
                 {
-                    await Task.Delay(TimeSpan.FromSeconds(1)).ContinueWith((task) => controller.SetMessage(string.Format(message, (secondsToWait - i - 1))));
+                    await Task.Delay(TimeSpan.FromSeconds(1)).ContinueWith((task) => progressDialogController.SetMessage(string.Format(message, (secondsToWait - i - 1))));
                 }
             }
 
-            await controller.CloseAsync();
+            await progressDialogController.CloseAsync();
 
             return true;
         }

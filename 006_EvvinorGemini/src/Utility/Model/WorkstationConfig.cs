@@ -26,14 +26,12 @@ namespace Evvinor.Gemini.Utility.Model
         /// <param name="region">Região da AWS</param>
         internal WorkstationConfig(BasicCredentials awsCredentials, string bucket, string region)
         {
-            // The cast to SecretKey assumes the credentials object is one; any other
-            // BasicCredentials throws InvalidCastException here. An unknown region name still
-            // yields an endpoint rather than null, so a mistyped setting only fails on the first
-            // AWS call.
+            // An unknown region name still yields an endpoint rather than null, so a mistyped
+            // setting only fails on the first AWS call.
             Bucket = bucket;
             AwsConfig = new AwsConfig
             {
-                Credentials = new Amazon.Runtime.BasicAWSCredentials(awsCredentials.UserName, ((SecretKey)awsCredentials).Password),
+                Credentials = new Amazon.Runtime.BasicAWSCredentials(awsCredentials.UserName, awsCredentials.Password),
                 Region = Amazon.RegionEndpoint.GetBySystemName(region)
             };
         }
