@@ -2022,7 +2022,7 @@ namespace Evvinor.Gemini
 
         public string _workstationUnsafeMessage;
 
-		internal Evvinor.Utility.Web.Basic.Api.ApiClient _apiClient;
+		internal ApiClient _apiClient;
 
 		#endregion
 	}

@@ -35,7 +35,7 @@ namespace Evvinor.Gemini.Utility.Extender
 
                 // Childen is replaced with a new list, dropping any children the instance already
                 // had; capacity is only an upper bound because failing subfolders are skipped.
-                folder.Childen = new System.Collections.Generic.List<WorkstationFolder>(subDirectories.Length);
+                folder.Childen = new List<WorkstationFolder>(subDirectories.Length);
 
                 foreach (var subDirectory in subDirectories)
                 {
