@@ -154,7 +154,7 @@ namespace Evvinor.Gemini.Utility.Basic
         #region Fields
 
         /// <summary>
-        /// Prioridade do dispatcher
+        /// Dispatcher da thread que criou o executor, onde a ação é executada
         /// </summary>
         private Dispatcher _dispatcher;
 
