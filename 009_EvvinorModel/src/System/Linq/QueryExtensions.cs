@@ -25,8 +25,8 @@ namespace System.Linq
 		{
 			// Builds the sort chain by reflection so property names can come from the request as
 			// strings rather than compiled lambdas.
-			Type ent = typeof(TEntity);
-			ParameterExpression prm = Expression.Parameter(ent, string.Empty);
+			Type entityType = typeof(TEntity);
+			ParameterExpression parameter = Expression.Parameter(entityType, string.Empty);
 
 			int currentSortDefinition = 0;
 			// GetSortDefintions never returns null; it hands back the filter's own list, so adding
@@ -34,7 +34,7 @@ namespace System.Linq
 			var sortDefinitions = filter.GetSortDefintions();
 
 			/* Adiciona um critério de ordenação por ID caso nenhum seja especificado. */
-			if (!sortDefinitions.Any(ent => ent.Property == "ID"))
+			if (!sortDefinitions.Any(sortDefinition => sortDefinition.Property == "ID"))
 			{
 				// The ID fallback makes every ordering end in a stable key, so paging with Skip
 				// and Take gives repeatable pages; a filter that already sorts by ID keeps its
@@ -51,7 +51,7 @@ namespace System.Linq
 			foreach (var sortDef in sortDefinitions)
 			{
 				// Obtém a propriedade definida na classe.
-				var propInEntity = sortDef.Property == null ? null : ent.GetProperty(sortDef.Property);
+				var propInEntity = sortDef.Property == null ? null : entityType.GetProperty(sortDef.Property);
 
 				// ! Caso seja NotMapped (não seja uma coluna) ou a propriedade seja inválida, a ordenação por ela é ignorada.
 				if (propInEntity == null
@@ -60,7 +60,7 @@ namespace System.Linq
 
 				// Property lookup by name is case-sensitive and public-only, so "id" or a
 				// misspelled name is skipped.
-				var exprProp = Expression.MakeMemberAccess(prm, propInEntity);
+				var exprProp = Expression.MakeMemberAccess(parameter, propInEntity);
 
 				// O primeiro método de ordenação por ser OrderBy ou OrderByDescending. Os demais efetuam refinamentos de ordenação.
 				string method = string.Empty;
@@ -83,11 +83,11 @@ namespace System.Linq
 				}
 
 				// Atualiza a consulta com o LambdaExpression da ordenação.
-				var method_expr = Expression.Lambda(exprProp, prm);
+				var keySelector = Expression.Lambda(exprProp, parameter);
 				// The generic arguments must match the entity and the property type exactly, or
 				// the Queryable method cannot be resolved.
 				var order = Expression.Call(
-					typeof(Queryable), method, [ent, propInEntity.PropertyType], query.Expression, Expression.Quote(method_expr));
+					typeof(Queryable), method, [entityType, propInEntity.PropertyType], query.Expression, Expression.Quote(keySelector));
 				query = query.Provider.CreateQuery<TEntity>(order);
 			}
 
