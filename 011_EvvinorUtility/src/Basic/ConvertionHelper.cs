@@ -27,7 +27,7 @@ namespace Evvinor.Utility.Basic
                 var innerType = typeof(TValue);
                 foreach (var item in value.Children().Select(x => x.Value<JProperty>()))
                 {
-                    dictionary[item.Name] = (TValue)Convert(((Object)item.Value).ToString(), innerType);
+                    dictionary[item.Name] = (TValue)Convert(item.Value.ToString(), innerType);
                 }
             }
             return dictionary.IsNullOrEmpty() ? null : dictionary;

@@ -13,11 +13,11 @@ namespace Evvinor.Utility.Basic
         public static string GetMessage(Exception exception)
         {
             BasicException basicException = exception as BasicException;
-            if (basicException != null && !((object[])basicException.Parameters).IsNullOrEmpty())
+            if (basicException != null && !(basicException.Parameters).IsNullOrEmpty())
             {
                 // A message containing braces that don't match the parameters makes string.Format
                 // throw.
-                return string.Format(exception.Message, (object[])basicException.Parameters);
+                return string.Format(exception.Message, basicException.Parameters);
             }
             if (exception is TargetInvocationException && exception.InnerException != null)
             {

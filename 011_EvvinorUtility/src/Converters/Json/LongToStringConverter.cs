@@ -13,7 +13,7 @@ namespace Evvinor.Utility.Converters.Json
         {
             // A JSON null becomes null for long? and 0 for long.
             return reader.Value == null ?
-                (typeof(long?).Equals(objectType) ? null : (long?)0) : (object)JToken.ReadFrom(reader).Value<long>();
+                (typeof(long?).Equals(objectType) ? null : (long?)0) : JToken.ReadFrom(reader).Value<long>();
         }
 
         public override bool CanConvert(Type objectType)
