@@ -45,10 +45,10 @@ namespace Evvinor.Utility.Basic
             var padrao = CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern;
             char separator = CultureInfo.CurrentUICulture.DateTimeFormat.DateSeparator[0];
 
-            String[] separatorPadrao = padrao.Split(separator);
-            String[] separatorString = @object.ToString().Split(separator);
+            String[] partesPadrao = padrao.Split(separator);
+            String[] partesValor = @object.ToString().Split(separator);
 
-            if (separatorString.Length != 3 || separatorString[0].Length != separatorPadrao[0].Length || separatorString[1].Length != separatorPadrao[1].Length || separatorString[2].Length != separatorPadrao[2].Length)
+            if (partesValor.Length != 3 || partesValor[0].Length != partesPadrao[0].Length || partesValor[1].Length != partesPadrao[1].Length || partesValor[2].Length != partesPadrao[2].Length)
             {
                 throw new FormatException();
             }

@@ -9,7 +9,7 @@ namespace Evvinor.Utility.Basic
 		/// </summary>
 		protected override Expression VisitExtension(Expression node)
 		{
-			return node is CustomExpression cyExpression ? Visit(cyExpression) : base.VisitExtension(node);
+			return node is CustomExpression customExpression ? Visit(customExpression) : base.VisitExtension(node);
 		}
 
 		protected Expression Visit(CustomExpression node)
