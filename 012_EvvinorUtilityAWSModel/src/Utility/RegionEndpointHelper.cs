@@ -27,12 +27,12 @@ namespace Evvinor.Utility.AWS.Model.Utility
             // matching field are left out.
             foreach (FieldInfo fieldInfo in typeof(RegionEndpoint).GetFields())
             {
-                AwsRegionEndpoint r;
-                if (Enum.TryParse(fieldInfo.Name, out r))
+                AwsRegionEndpoint region;
+                if (Enum.TryParse(fieldInfo.Name, out region))
                 {
                     // Static fields ignore the instance argument, so the value read does not
                     // depend on what is passed here.
-                    result[r] = fieldInfo.GetValue(fieldInfo) as RegionEndpoint;
+                    result[region] = fieldInfo.GetValue(fieldInfo) as RegionEndpoint;
                 }
             }
             return result;
