@@ -33,7 +33,7 @@ namespace Evvinor.Utility.Web.Security.Basic
             // the null or exception path.
             if (securityInformation != null && securityInformation.Identity.IsAuthenticated)
             {
-                if (securityInformation.Identity is FormsIdentity identity)
+                if (securityInformation.Identity is FormsIdentity)
                 {
                     return securityInformation.Identity;
                 }
