@@ -10,7 +10,7 @@ namespace Evvinor.WatchDogService
 {
     public class LauncherService : ServiceBase, IDisposable
     {
-        private Hashtable AppX;
+        private Hashtable watchApps;
         private Container components;
 
         /// <summary>
@@ -26,10 +26,10 @@ namespace Evvinor.WatchDogService
                 if (disposing)
                 {
                     // Keys run 1 to Count because Start adds them as consecutive ints from 1, so
-                    // each index hits an entry. AppX is null if Start never ran, which throws here
+                    // each index hits an entry. watchApps is null if Start never ran, which throws here
                     // and only gets logged.
-                    for (int index = 1; index <= AppX.Count; ++index)
-                        ((WatchApp)AppX[index]).Dispose();
+                    for (int index = 1; index <= watchApps.Count; ++index)
+                        ((WatchApp)watchApps[index]).Dispose();
                     if (components != null)
                         components.Dispose();
                 }
@@ -46,7 +46,7 @@ namespace Evvinor.WatchDogService
             {
                 
                 Log.RegisterLog(base.EventLog);
-                AppX = new Hashtable();
+                watchApps = new Hashtable();
                 int index = 1;
 
                 // Reads app1, app2, and so on until the first missing or blank path. A gap in
@@ -69,7 +69,7 @@ namespace Evvinor.WatchDogService
                     // Lets configured paths be relative to the service executable's folder.
                     path = path.Replace("{CurrentDirectory}", currentDir);
 
-                    AppX.Add(index, (object)new WatchApp(path, updateUrl, allowClose, updateSilent));
+                    watchApps.Add(index, (object)new WatchApp(path, updateUrl, allowClose, updateSilent));
                     ++index;
                     Log.WriteEntry($"The dog is watching '{path}'", error: false);
                 }
