@@ -60,8 +60,7 @@ namespace Evvinor.WatchDogService
                     bool.TryParse(ConfigurationManager.AppSettings[$"app{index}AllowClose"], out var allowClose);
                     bool.TryParse(ConfigurationManager.AppSettings[$"app{index}UpdateSilent"], out var updateSilent);
                     
-                    var assemblyPath = Assembly.GetExecutingAssembly().Location;
-                    var currentDir = System.IO.Path.GetDirectoryName(assemblyPath);
+                    var currentDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
                     if (string.IsNullOrWhiteSpace(path))
                         break;
@@ -69,7 +68,7 @@ namespace Evvinor.WatchDogService
                     // Lets configured paths be relative to the service executable's folder.
                     path = path.Replace("{CurrentDirectory}", currentDir);
 
-                    watchApps.Add(index, (object)new WatchApp(path, updateUrl, allowClose, updateSilent));
+                    watchApps.Add(index, new WatchApp(path, updateUrl, allowClose, updateSilent));
                     ++index;
                     Log.WriteEntry($"The dog is watching '{path}'", error: false);
                 }

@@ -27,9 +27,8 @@ namespace Evvinor.WatchDogService
                 return;
 
             currentMutex = MutexHelper.OpenOrCreateMutex("Evvinor.WatchDogService");
-            var consoleWindow = GetConsoleWindow();
             // Zero hides the console window.
-            ShowWindow(consoleWindow, 0);
+            ShowWindow(GetConsoleWindow(), 0);
             new LauncherService().Start();
 
             if (Configuration.ForceUpdate)
