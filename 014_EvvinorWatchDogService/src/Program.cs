@@ -35,7 +35,7 @@ namespace Evvinor.WatchDogService
                 Log.WriteEntry("WatchDog is forcing update [--forceupdate]", error: false);
 
             // Blocks forever so the process and its watchers stay alive.
-            Thread.Sleep(-1);
+            Thread.Sleep(Timeout.Infinite);
         }
     }
 }
