@@ -34,10 +34,10 @@ namespace Evvinor.WatchDogUpdater
                 if (_args == null)
                 {
                     _args = new Dictionary<string, string>();
-                    var arr = Environment.GetCommandLineArgs();
-                    for (int i = 1; i < arr.Length; i += 2)
+                    var commandLineArgs = Environment.GetCommandLineArgs();
+                    for (int i = 1; i < commandLineArgs.Length; i += 2)
                     {
-                        _args.Add(arr[i].ToLower(), arr[i + 1]);
+                        _args.Add(commandLineArgs[i].ToLower(), commandLineArgs[i + 1]);
                     }
                 }
 
@@ -51,8 +51,8 @@ namespace Evvinor.WatchDogUpdater
             {
                 if (!_silent.HasValue)
                 {
-                    bool.TryParse(Args["silent"], out bool val);
-                    _silent = val;
+                    bool.TryParse(Args["silent"], out bool silent);
+                    _silent = silent;
                 }
 
                 return _silent.Value;
