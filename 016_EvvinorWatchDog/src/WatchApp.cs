@@ -62,9 +62,9 @@ namespace Evvinor.WatchDog
                     if (watchTimer == null || UpdaterRunning || (app != null && (!app.HasExited || allowClose)))
                         return;
 
-                    var started = app != null;
+                    var relaunch = app != null;
                     app = ProcessUtility.FindProcess(path) ?? ProcessUtility.Start(path);
-                    if (started)
+                    if (relaunch)
                         Log.WriteEntry($"The dog relaunched '{path}'", error: false);
                 }
                 catch (Exception ex)

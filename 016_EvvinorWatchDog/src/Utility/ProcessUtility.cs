@@ -24,9 +24,9 @@ namespace Evvinor.WatchDog.Utility
         /// <summary>
         /// Encontra um processo pelo nome ou caminho do executável (com ou sem ".exe").
         /// </summary>
-        public static Process FindProcess(string name)
+        public static Process FindProcess(string pathOrName)
         {
-            return Process.GetProcessesByName(ProcessName(name)).FirstOrDefault();
+            return Process.GetProcessesByName(ProcessName(pathOrName)).FirstOrDefault();
         }
 
         /// <summary>
