@@ -27,16 +27,15 @@ namespace Evvinor.WatchDogService
                 return;
 
             currentMutex = MutexHelper.OpenOrCreateMutex("Evvinor.WatchDogService");
-            var consoleWindow = GetConsoleWindow();
             // Zero hides the console window.
-            ShowWindow(consoleWindow, 0);
+            ShowWindow(GetConsoleWindow(), 0);
             new LauncherService().Start();
 
             if (Configuration.ForceUpdate)
                 Log.WriteEntry("WatchDog is forcing update [--forceupdate]", error: false);
 
             // Blocks forever so the process and its watchers stay alive.
-            Thread.Sleep(-1);
+            Thread.Sleep(Timeout.Infinite);
         }
     }
 }
