@@ -13,7 +13,7 @@ namespace Evvinor.Utility.Basic
         public static string GetMessage(Exception exception)
         {
             BasicException basicException = exception as BasicException;
-            if (basicException != null && !(basicException.Parameters).IsNullOrEmpty())
+            if (basicException != null && !basicException.Parameters.IsNullOrEmpty())
             {
                 // A message containing braces that don't match the parameters makes string.Format
                 // throw.
